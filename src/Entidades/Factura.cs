@@ -1,0 +1,9 @@
+namespace SYNORIO.Entidades
+{
+    /// <summary>
+    /// Invoice type with no members.
+    /// </summary>
+    class Factura
+    {
+    }
+}
