@@ -55,8 +55,8 @@ namespace SYNORIO
         /// Base address that request paths such as "clientes/updateclientes.php" are presumably
         /// appended to, so it keeps its trailing slash.
         /// </summary>
-        public static string servidor = "https://pos-server.example/api/v12/";
-        public static string logos = "https://pos-server.example/logos/";
+        public static string servidor = Properties.Settings.Default.servidor;
+        public static string logos = Properties.Settings.Default.logos;
         /// <summary>
         /// Held as a double, so a version like 2.52 compares by numeric value and not as a dotted
         /// version string.

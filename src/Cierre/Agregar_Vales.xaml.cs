@@ -1,4 +1,3 @@
-using SYNORIO.Dashboard;
 using SYNORIO.Entidades;
 using SYNORIO.Utilidades;
 

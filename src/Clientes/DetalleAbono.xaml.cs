@@ -1,4 +1,3 @@
-using SYNORIO.Dashboard;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,3 @@
-using SYNORIO.Dashboard;
 
 using MaterialDesignThemes.Wpf;
 

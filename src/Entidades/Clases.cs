@@ -1,4 +1,3 @@
-using MaterialDesignThemes.Wpf.Converters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -12,7 +11,7 @@ namespace SYNORIO.Entidades
     /// <summary>
     /// Esta clase contiene los objetos que definen a un producto, una factura, cliente, proveedores, etc. 
     /// </summary>
-    public  class Clases
+    namespace Clases
     {
         /// <summary>
         /// Customer record. Every field except the numeric id is free text, so the tax id and phone
@@ -1171,9 +1170,6 @@ namespace SYNORIO.Entidades
                     return DateTime.Parse(fecha).ToString("dd-MM-yyyy HH:mm:ss");
                 }
             }
-        }
-        public Clases()
-        {
         }
         
        

@@ -1,4 +1,3 @@
-using SYNORIO.Metodos;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Windows;

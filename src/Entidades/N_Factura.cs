@@ -1,4 +1,3 @@
-using SYNORIO.View.Registros;
 using System;
 
 namespace SYNORIO.Entidades

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Windows.Controls;
-using SYNORIO.Servicios;
 using Newtonsoft.Json;
 using SYNORIO.PDF;
 using System;

@@ -5,7 +5,6 @@ using Microsoft.Win32;
 using SYNORIO.Utilidades;
 using System.Data.OleDb;
 using SYNORIO.Entidades;
-using SYNORIO.Mantenimientos;
 
 namespace SYNORIO.Informes
 {

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SYNORIO.Entidades;
 using SYNORIO.Entidades.Clases;
-using SYNORIO.Impresiones;
 using SYNORIO.Utilidades;
 using QRCoder;
 using RestSharp;

@@ -1,5 +1,3 @@
-using SYNORIO.Clase_Global;
-using SYNORIO.Ordenes_de_Pedido;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using MaterialDesignThemes.Wpf;
 using SYNORIO.Entidades;
-using SYNORIO.Garito;
 using SYNORIO.Inventario;
 
 namespace SYNORIO.Inventario

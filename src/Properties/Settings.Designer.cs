@@ -48,5 +48,23 @@ namespace SYNORIO.Properties {
                 this["UltimaVersionVista"] = value;
             }
         }
+        
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://pos-server.example/api/v12/")]
+        public string servidor {
+            get {
+                return ((string)(this["servidor"]));
+            }
+        }
+        
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://pos-server.example/logos/")]
+        public string logos {
+            get {
+                return ((string)(this["logos"]));
+            }
+        }
     }
 }

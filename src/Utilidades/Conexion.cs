@@ -19,6 +19,10 @@ namespace SYNORIO.Utilidades
     /// </summary>
     class Conexion
     {
+        /// <summary>
+        /// Message types that mensaje takes: 1 done, 2 error, 3 question, 4 info.
+        /// </summary>
+        public enum Aviso { Exito = 1, Error = 2, Confirm = 3, Info = 4 }
         
 
         /// <summary>

@@ -377,7 +377,7 @@ namespace SYNORIO.Utilidades
                 // The short pause lets the window finish rendering before the dialog opens in
                 // RootDialog.
                 await Task.Delay(500);
-                var pantallaNovedades = new SYNORIO.Entidades.Clases.Detalles_Version(VersionApp);
+                var pantallaNovedades = new Detalles_Version(VersionApp);
                 // Abrimos el DialogHost con nuestra pantalla personalizada
                 await MaterialDesignThemes.Wpf.DialogHost.Show(pantallaNovedades, "RootDialog");
             }
@@ -517,7 +517,7 @@ namespace SYNORIO.Utilidades
         private async void btversion_Click(object sender, RoutedEventArgs e)
         {
             // This shows the notes for Var.version, while the automatic pop-up uses VersionApp.
-            var pantallaNovedades = new SYNORIO.Entidades.Clases.Detalles_Version(SYNORIO.Var.version.ToString());
+            var pantallaNovedades = new Detalles_Version(SYNORIO.Var.version.ToString());
             await MaterialDesignThemes.Wpf.DialogHost.Show(pantallaNovedades, "RootDialog");
         }
     }

@@ -1,5 +1,4 @@
 using MaterialDesignThemes.Wpf;
-using SYNORIO.Ayudantes;
 using SYNORIO.Entidades.Clases;
 using SYNORIO.Utilidades;
 using System;

@@ -6,11 +6,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using SYNORIO.Entidades;
-using SYNORIO.Gestion.Ventanas;
-using SYNORIO.Procesos;
 using SYNORIO.Entidades.Clases;
-using SYNORIO.Administrar;
-using SYNORIO.Ventanas;
 using System.Data.SQLite;
 using System.Drawing.Printing;
 

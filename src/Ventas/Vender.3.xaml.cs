@@ -1,7 +1,4 @@
 #pragma warning disable CS8981
-using Entidades;
-using Entidades.Clases;
-using Entidades.Clases.Graficos;
 using MaterialDesignThemes.Wpf;
 using SYNORIO.Entidades;
 using SYNORIO.Entidades.Clases;
@@ -16,11 +13,9 @@ using System.Windows.Media.TextFormatting;
 using static System.Net.Mime.MediaTypeNames;
 using MessageBox = System.Windows.MessageBox;
 using Application = System.Windows.Application;
-using SYNORIO.Entidades.Clases.Filtro;
 using System.Drawing.Printing;
 using QRCoder;
 using SYNORIO.Ventas;
-using SYNORIO.Ventas.pago;
 
 namespace SYNORIO.Ventas
 {

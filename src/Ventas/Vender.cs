@@ -1,13 +1,5 @@
 using MaterialDesignThemes.Wpf;
-using SYNORIO.Clases;
-using SYNORIO.Comprobantes.CotizacionChica;
-using SYNORIO.Comprobantes.FacturaChica;
-using SYNORIO.Comprobantes.FacturaGrande;
-using SYNORIO.Comprobantes.REBO;
-using SYNORIO.Comprobantes.Ticket;
-using SYNORIO.Configuracion;
 using SYNORIO.Entidades.Clases;
-using SYNORIO.Entidades.Enum;
 using SYNORIO.Utilidades;
 using RestSharp;
 using System;

@@ -3,12 +3,7 @@ using System.Windows.Controls;
 using LiveCharts;
 using LiveCharts.Wpf;
 using System.Data.Entity;
-using SYNORIO.Datos;
-using SYNORIO.Datos.Informes.Ventas;
 using System.Data.SQLite;
-using SYNORIO.Datos.Informes.Finanzas;
-using SYNORIO.Abm.Pedido;
-using SYNORIO.Consultas.Pedido;
 
 namespace SYNORIO.Informes.PVentas
 {
