@@ -65,7 +65,7 @@ namespace SYNORIO.Utilidades
         }
         public void terminado1(Object sender, AsyncCompletedEventArgs e)
         {
-            iniciar();
+            inicio();
         }
         private void txtnit_KeyDown(object sender, KeyEventArgs e)
         {

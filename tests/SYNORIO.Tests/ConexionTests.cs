@@ -66,5 +66,19 @@ namespace SYNORIO.Tests
             Assert.Equal(12.00, bases.ObtenerIvaIncluidoSeguro(112.00));
             Assert.Equal(0.11, bases.ObtenerIvaIncluidoSeguro(1.00));
         }
+
+        [Fact]
+        public void Impresoras_LeeLoQueSeGuardoYSinArchivoDaListaVacia()
+        {
+            bases.actualizarimpresoras(new List<List<string>> { new List<string> { "PDF", "1" }, new List<string> { "Caja 2", "0" } });
+            var leidas = bases.impresoras();
+            Assert.Equal(2, leidas.Count);
+            Assert.Equal(new[] { "PDF", "1" }, leidas[0]);
+            Assert.Equal(new[] { "Caja 2", "0" }, leidas[1]);
+
+            // An empty list deletes the file and writes nothing back.
+            bases.actualizarimpresoras(new List<List<string>>());
+            Assert.Empty(bases.impresoras());
+        }
     }
 }
