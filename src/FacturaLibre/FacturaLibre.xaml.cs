@@ -1290,9 +1290,7 @@ namespace SYNORIO.FacturaLibre
                     impresora = confirmar.impresora;
                     termica = confirmar.termica;
                     documento = confirmar.tipodoc;
-                    // The payment method is taken from the same confirm-dialog field as the
-                    // document type, so both always hold the same value.
-                    metodo = confirmar.tipodoc;
+                    metodo = confirmar.metodopago;
                     impdes = confirmar.descuento;
 
 

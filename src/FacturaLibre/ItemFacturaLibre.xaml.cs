@@ -145,8 +145,7 @@ namespace SYNORIO.FacturaLibre
             bases.bloqueodecimal(lbdescuento.Text, e);
         }
         /// <summary>
-        /// Only quantity edits trigger a recalculation here, so price and discount changes show up
-        /// only when this handler or calcular() runs again.
+        /// Quantity, price and discount edits all come here, so each recalculates the line.
         /// </summary>
         private void lbcantidad_TextChanged(object sender, TextChangedEventArgs e)
         {
