@@ -465,7 +465,7 @@ namespace SYNORIO.Cierre
                 string idfa = grd1.Rows[grid1.SelectedIndex].ItemArray[0].ToString();
                 if (!idfa.Equals(""))
                 {
-                    DetalleFactura of = new DetalleFactura();
+                    Informes.DetalleFactura of = new Informes.DetalleFactura();
                     of.idfactura = idfa;
                     of.fecha = grd1.Rows[grid1.SelectedIndex].ItemArray[1].ToString() + " " + grd1.Rows[grid1.SelectedIndex].ItemArray[2].ToString();
                     await MaterialDesignThemes.Wpf.DialogHost.Show(of, "RootDialog");

@@ -223,7 +223,7 @@ namespace SYNORIO.Configuraciones
                 if (btmarcas.IsChecked == true) { marca.Add("1"); Var.marca = 1; }
                 else { marca.Add("0"); Var.marca = 0; }
 
-                var imagenes = new List<string> { "imagenes" };
+                var imagenes = new List<string> { "imagenes", btimagenes.IsChecked == true ? "1" : "0" };
 
                 var correlativo = new List<string> { "correlativo" };
                 if (btcorrelativo.IsChecked == true) { correlativo.Add("1"); Var.usecodigo = 1; }

@@ -21,7 +21,7 @@ namespace SYNORIO.Envios
         Utilidades.Conexion bases = new Utilidades.Conexion();
         DataTable gr = new DataTable();
         JArray envios;
-        public object envio = null;
+        public dynamic envio = null;
         public bool aceptar = false;
         public Cargar_Ordenes()
         {

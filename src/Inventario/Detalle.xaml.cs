@@ -289,7 +289,7 @@ namespace SYNORIO.Inventario
             {
                 for (int i = 0; i < lista.Children.Count; i++)
                 {
-                    Inventario.Presentaciones pres = (Inventario.Presentaciones)lista.Children[i];
+                    Presentaciones pres = (Presentaciones)lista.Children[i];
                     // A presentation whose price box is empty or not a number throws here, and
                     // nothing in this method catches it.
                     double precio = double.Parse(pres.txtprecio.Text);
@@ -521,7 +521,7 @@ namespace SYNORIO.Inventario
                 // Unlike the product save, this check runs whatever the purchase-lock setting is.
                 for (int i = 0; i < lista.Children.Count; i++)
                 {
-                    Inventario.Presentaciones pres = (Inventario.Presentaciones)lista.Children[i];
+                    Presentaciones pres = (Presentaciones)lista.Children[i];
                     double precio = double.Parse(pres.txtprecio.Text);
                     if (precio < compra)
                     {
@@ -548,7 +548,7 @@ namespace SYNORIO.Inventario
                         int ind = i + 1;
                         int pred = 0;
                         int desc = 0;
-                        Inventario.Presentaciones pres = (Inventario.Presentaciones)lista.Children[i];
+                        Presentaciones pres = (Presentaciones)lista.Children[i];
                         if (pres.txtpresentacion.Text.Equals("") == false && pres.txtcantidad.Text.Equals("") == false && pres.txtprecio.Text.Equals("") == false
                             && pres.txtventa.Text.Equals("") == false && pres.txtbonificacion.Text.Equals("") == false)
                         {
@@ -641,7 +641,7 @@ namespace SYNORIO.Inventario
         {
             char quote = '\"';
             string result = "";
-            if (val.Contains(quote))
+            if (val.Contains(quote+""))
             {
                 String reemplazo = quote + "";
                 String reemplazof = "\\" + quote;

@@ -33,9 +33,9 @@ namespace SYNORIO.Pedidos
         /// Read by the caller after RootDialog closes: pedidosel holds the chosen order and aceptar
         /// is true only when "Cargar" was clicked.
         /// </summary>
-        public Pedido pedidosel = null;
+        public Entidades.Clases.Pedido pedidosel = null;
         public bool aceptar = false;
-        List<Pedido> pedidos = new List<Pedido>();
+        List<Entidades.Clases.Pedido> pedidos = new List<Entidades.Clases.Pedido>();
         public Cargar_Pedido()
         {
             InitializeComponent();
@@ -108,7 +108,7 @@ namespace SYNORIO.Pedidos
                 {
                     // Replaces the list instance, so any Pedido removed from the old list is no
                     // longer tracked here.
-                    pedidos = JsonConvert.DeserializeObject<List<Pedido>>(data.Data);
+                    pedidos = JsonConvert.DeserializeObject<List<Entidades.Clases.Pedido>>(data.Data);
                     grid1.ItemsSource = pedidos;
                 }
             }
@@ -126,7 +126,7 @@ namespace SYNORIO.Pedidos
         {
             // Tag is bound to the row's Pedido in the cell template; a missing or non-Pedido tag
             // does nothing.
-            Pedido persona = (sender as Button)?.Tag as Pedido;
+            Entidades.Clases.Pedido persona = (sender as Button)?.Tag as Entidades.Clases.Pedido;
             if (persona != null)
             {
                 try
@@ -148,7 +148,7 @@ namespace SYNORIO.Pedidos
 
         private async void Button_PreviewMouseDown_1(object sender, MouseButtonEventArgs e)
         {
-            Pedido persona = (sender as Button)?.Tag as Pedido;
+            Entidades.Clases.Pedido persona = (sender as Button)?.Tag as Entidades.Clases.Pedido;
             if (persona != null)
             {
                 try

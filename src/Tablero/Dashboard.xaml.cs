@@ -372,8 +372,8 @@ namespace SYNORIO.Tablero
         }
         /// <summary>
         /// Returns the date seven days earlier as "year-month-day", without zero padding. For
-        /// example, 2024-3-5 gives nd = -2, so it goes back into February: -2 + 28 = 26, which
-        /// yields "2024-2-26". For 2024-1-3, nd = -4 and the month goes back to 0, so it yields
+        /// example, 2024-3-5 gives nd = -2, so it goes back into February: -2 + 29 = 27, which
+        /// yields "2024-2-27". For 2024-1-3, nd = -4 and the month goes back to 0, so it yields
         /// "2023-12-27". If the input can't be parsed, the result is an empty string.
         /// </summary>
         private string fechaanterior(string fe)
@@ -396,7 +396,7 @@ namespace SYNORIO.Tablero
                     }
                     else
                     {
-                        dm = nd + mes(nm);
+                        dm = nd + DateTime.DaysInMonth(anio, nm);
                         nmes = mesact - 1;
                         nanio = anio;
                     }
@@ -561,7 +561,7 @@ namespace SYNORIO.Tablero
                 var persona = (sender as System.Windows.Controls.Button)?.Tag as Tableros;
                 if (persona != null)
                 {
-                    DetalleFactura df = new DetalleFactura();
+                    Informes.DetalleFactura df = new Informes.DetalleFactura();
                     df.idfactura = persona.Idventa;
                     // The detail dialog opens in the DialogHost identified as "RootDialog", which
                     // must exist in the window that contains this control.

@@ -25,7 +25,7 @@ namespace SYNORIO.Utilidades
     /// </summary>
     public partial class Inicio : Window
     {
-        private const string VersionApp = "2.28";
+        private static readonly string VersionApp = Var.version.ToString();
         /// <summary>
         /// Deletes the .png files in the top level of the folder (the app's base folder by default)
         /// whose name contains "qr" in any case. The work runs on a pool thread so the window stays
