@@ -30,7 +30,7 @@ namespace SYNORIO.Formatos
             {
                 espaciado = 50;
                 Brush negro = new SolidBrush(color);
-                string texto = "";
+                string titulo = "";
                 string nu = "";
                 int tipo = docu.tipo;
                 if (docu.numero != null)
@@ -48,19 +48,19 @@ namespace SYNORIO.Formatos
                 switch (tipo)
                 {
                     case 1:
-                        texto = "Factura";
+                        titulo = "Factura";
                         break;
                     case 2:
-                        texto = "Factura Cambiaria";
+                        titulo = "Factura Cambiaria";
                         break;
                     case 3:
-                        texto = "Comprobante " + nu;
+                        titulo = "Comprobante " + nu;
                         break;
                     case 4:
-                        texto = "Cotizacion " + nu;
+                        titulo = "Cotizacion " + nu;
                         break;
                 }
-                this.texto(e, Brushes.Black, 15, texto, 50, 450, 0, false, true);
+                this.texto(e, Brushes.Black, 15, titulo, 50, 450, 0, false, true);
                 if (tipo == 1)
                 {
                     this.texto(e, Brushes.Black, 12, "Documento Tributario Electrónico", 50, 450, 0, false);

@@ -305,6 +305,10 @@ namespace SYNORIO.Formatos
                             indice++;
                             num++;
                         }
+                        else
+                        {
+                            break;
+                        }
 
                     }
 

@@ -113,9 +113,7 @@ namespace SYNORIO.Formatos {
                 // Termica instance; it is also the starting balance later passed to abono for the
                 // credit voucher.
                 total = total + i.total;
-                // This assigns rather than adds, so the printed IVA is the tax of the last item
-                // kept in the loop, not a sum over the items.
-                totalimpuesto = i.impuesto;
+                totalimpuesto = totalimpuesto + i.impuesto;
                 data.Add(new List<string>() { i.cantidad.ToString(), i.descripcion, dinero(i.unitario), dinero(i.descuento), dinero(i.total) });
             }
 

@@ -41,7 +41,7 @@ namespace SYNORIO.Informes
             lbdireccion.Content = direccion;
         }
         public bool cambios = false;
-        List<DetalleFactura> detalles = new List<DetalleFactura>();
+        List<SYNORIO.Entidades.DetalleFactura> detalles = new List<SYNORIO.Entidades.DetalleFactura>();
         bool cer = false;
         #region DATOS
 

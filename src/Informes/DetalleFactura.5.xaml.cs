@@ -270,12 +270,11 @@ namespace SYNORIO.Informes
                     {
                         if (el.cantidadt2 > 0)
                         {
-                            // This row has four fields with no unit price, while the single-pass
-                            // row has five, so the column order differs between the two.
                             List<string> datit = new List<string>
                             {
                                 el.lbcantidad.Content.ToString(),
                                 pr,
+                                el.lbprecio.Content.ToString(),
                                 el.sub.ToString(),
                                 bases.dinero(el.descuento)
                             };

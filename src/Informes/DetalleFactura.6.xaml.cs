@@ -141,10 +141,10 @@ namespace SYNORIO.Informes
                         Double precio1 = (elementoFactura.sub) / (double.Parse(cantidad));
                         string precio = elementoFactura.precioventa;
                         string subtotal = elementoFactura.sub.ToString();
-                        // Takes 12% of the sale price, and impuesto is the price minus that share,
-                        // e.g. price 100 gives iva 12 and impuesto 88.
-                        double impuesto1 = double.Parse(precio) * 0.12;
-                        string impuesto = (double.Parse(precio) - impuesto1).ToString();
+                        // The line total includes 12% tax: impuesto is the net and iva the tax,
+                        // e.g. a line of 112 gives impuesto 100 and iva 12.
+                        double impuesto1 = Math.Round(elementoFactura.sub / 1.12 * 0.12, 2);
+                        string impuesto = Math.Round(elementoFactura.sub / 1.12, 2).ToString();
                         string iva = impuesto1.ToString();
                         string desc = elementoFactura.descuento.ToString();
                         descuento += elementoFactura.descuento;
@@ -178,7 +178,7 @@ namespace SYNORIO.Informes
 
                 Console.WriteLine(cant.ToString() + "-");
                 totaldescuento = descuento;
-                List<string> idF = new List<string> { "idfactura", idfactura };
+                List<string> idF = new List<string> { "idfactura", this.idfactura };
                 List<string> corpoparametro = new List<string> { "corpo", Var.corpo.ToString() };
                 List<string> items = new List<string> { "items", cant.ToString() };
                 string fechadoc = "";
@@ -267,6 +267,9 @@ namespace SYNORIO.Informes
                     // the request itself succeeded.
                     if (!certi.Equals(""))
                     {
+                        lbnit.Content = txtnit.Text;
+                        lbcliente.Content = txtcliente.Text;
+                        lbdireccion.Content = txtdireccion.Text;
 
                         datoscerti.Visibility = Visibility.Visible;
                         pncertificacion.Visibility = Visibility.Collapsed;
@@ -282,7 +285,7 @@ namespace SYNORIO.Informes
                             // The incoming link is replaced by a verification URL built from the
                             // certification number, the two NITs and the total; montoto.ToString
                             // follows the current culture, so the decimal separator can vary.
-                            link = "https://felpub.c.sat.gob.gt/verificador-web/publico/vistas/verificacionDte.jsf?tipo=autorizacion&numero=" + certi + "&emisor=" + lbnit.Content?.ToString() + "&receptor=" + Var.nitemisor + "&monto=" + montoto.ToString();
+                            link = "https://felpub.c.sat.gob.gt/verificador-web/publico/vistas/verificacionDte.jsf?tipo=autorizacion&numero=" + certi + "&emisor=" + Var.nitemisor + "&receptor=" + lbnit.Content?.ToString() + "&monto=" + montoto.ToString();
                             QRCodeGenerator qRCodeGenerator = new QRCodeGenerator();
                             QRCodeData qRCodeData = qRCodeGenerator.CreateQrCode(link, QRCodeGenerator.ECCLevel.L);
                             QRCode qRCode = new QRCode(qRCodeData);
@@ -294,10 +297,10 @@ namespace SYNORIO.Informes
 
                             tipoimpresion = 1;
 
-                            // Third printer setting selects the layout; with "1" the header also
-                            // gets the user, discount and net total, and product rows put the
-                            // discount before the subtotal.
-                            if (predeprinter[2].Equals("1"))
+                            // Third printer setting, when the entry has one, selects the layout;
+                            // with "1" the header also gets the user, discount and net total, and
+                            // product rows put the discount before the subtotal.
+                            if (predeprinter.Count > 2 && predeprinter[2].Equals("1"))
                             {
 
                                 // Trailing numbers mark list positions that the print layout reads
@@ -370,6 +373,7 @@ namespace SYNORIO.Informes
 
                             // datosimpresion and datosproductos must be filled before this worker
                             // starts, since it consumes them.
+                            impresora = cmbimpresoraventas.Text;
                             CargarPDF.RunWorkerAsync();
                             cambios = true;
                             bases.mensajelibre(1, "Certificacion Existosa", "Deta");

@@ -51,7 +51,7 @@ namespace SYNORIO.Informes
         int tipoimpresion = 0,estado=0,termica=0,impdes=0;
         public bool cambios = false;
         DataTable grd1 = new DataTable();
-        List<DetalleFactura> detalles=new List<DetalleFactura>();
+        List<SYNORIO.Entidades.DetalleFactura> detalles=new List<SYNORIO.Entidades.DetalleFactura>();
         public DetalleFacturaLibre()
         {
             InitializeComponent();
@@ -344,7 +344,7 @@ namespace SYNORIO.Informes
                         datosimpresion.Add(totalpagar.ToString());
                         for (int t = 0; t < grd1.Rows.Count; t++)
                         {
-                            detalles.Add(new DetalleFactura() { Producto = grd1.Rows[t].ItemArray[0].ToString(), cantidad = int.Parse(grd1.Rows[t].ItemArray[1].ToString()), precio = double.Parse(grd1.Rows[t].ItemArray[2].ToString()), descuento = double.Parse(grd1.Rows[t].ItemArray[3].ToString()), subtotal = double.Parse(grd1.Rows[t].ItemArray[4].ToString()) });
+                            detalles.Add(new SYNORIO.Entidades.DetalleFactura() { Producto = grd1.Rows[t].ItemArray[0].ToString(), cantidad = int.Parse(grd1.Rows[t].ItemArray[1].ToString()), precio = double.Parse(grd1.Rows[t].ItemArray[2].ToString()), descuento = double.Parse(grd1.Rows[t].ItemArray[3].ToString()), subtotal = double.Parse(grd1.Rows[t].ItemArray[4].ToString()) });
                         }
                     }
                     else
@@ -368,7 +368,7 @@ namespace SYNORIO.Informes
 
                         for (int t = 0; t < grd1.Rows.Count; t++)
                         {
-                            detalles.Add(new DetalleFactura() { Producto = grd1.Rows[t].ItemArray[0].ToString(), cantidad = int.Parse(grd1.Rows[t].ItemArray[1].ToString()), precio = double.Parse(grd1.Rows[t].ItemArray[2].ToString()), descuento = double.Parse(grd1.Rows[t].ItemArray[3].ToString()), subtotal = double.Parse(grd1.Rows[t].ItemArray[4].ToString()) });
+                            detalles.Add(new SYNORIO.Entidades.DetalleFactura() { Producto = grd1.Rows[t].ItemArray[0].ToString(), cantidad = int.Parse(grd1.Rows[t].ItemArray[1].ToString()), precio = double.Parse(grd1.Rows[t].ItemArray[2].ToString()), descuento = double.Parse(grd1.Rows[t].ItemArray[3].ToString()), subtotal = double.Parse(grd1.Rows[t].ItemArray[4].ToString()) });
                         }
                     }
                 }
@@ -407,8 +407,8 @@ namespace SYNORIO.Informes
                         {
                             List<string> pro = new List<string>();
                             // Column order for the letter receipt is quantity, description, price,
-                            // a zero amount, then discount. The certified branch below has no zero
-                            // column, so the two row shapes differ.
+                            // a zero amount, then discount; the certified branch below puts the
+                            // subtotal where this one has the zero.
                             pro.Add(grd1.Rows[t].ItemArray[1].ToString());
                             pro.Add(grd1.Rows[t].ItemArray[0].ToString());
                             pro.Add(grd1.Rows[t].ItemArray[2].ToString());
@@ -437,7 +437,7 @@ namespace SYNORIO.Informes
                         // application folder, overwriting any earlier file, and the printers read
                         // it from there.
                         string textoqr = "https://felpub.c.sat.gob.gt/verificador-web/publico/vistas/verificacionDte.jsf?" +
-                            "tipo=autorizacion&numero=" + lbcerti.Content?.ToString() + "&emisor=" + lbnit.Content?.ToString() + "&receptor=" + Var.nitemisor + "&monto=" + montoto;
+                            "tipo=autorizacion&numero=" + lbcerti.Content?.ToString() + "&emisor=" + Var.nitemisor + "&receptor=" + lbnit.Content?.ToString() + "&monto=" + montoto;
 
                         QRCodeGenerator gen = new QRCodeGenerator();
                         QRCodeData data = gen.CreateQrCode(textoqr, QRCodeGenerator.ECCLevel.L);
@@ -480,6 +480,7 @@ namespace SYNORIO.Informes
                             pro.Add(grd1.Rows[t].ItemArray[1].ToString());
                             pro.Add(grd1.Rows[t].ItemArray[0].ToString());
                             pro.Add(grd1.Rows[t].ItemArray[2].ToString());
+                            pro.Add(grd1.Rows[t].ItemArray[4].ToString());
                             pro.Add(grd1.Rows[t].ItemArray[3].ToString());
                             datosproductos.Add(pro);
                             Entidades.Clases.Item item = new Entidades.Clases.Item

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace SYNORIO.Ventas
+namespace SYNORIO.Entidades.Controles
 {
     /// <summary>
     /// Lógica de interacción para Producto.xaml

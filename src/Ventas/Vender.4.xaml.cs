@@ -33,7 +33,10 @@ namespace SYNORIO.Ventas
                 totalganancia = 0;
                 for (int i = 0; i <= lista.Children.Count- 1; i++)
                 {
-                    Producto bx = (Producto)lista.Children[i];
+                    Entidades.Controles.Producto bx = (Entidades.Controles.Producto)lista.Children[i];
+                    // A row just added fills its fields in its own Loaded, which WPF raises later;
+                    // its quantity change then recalculates through cambio.
+                    if (!bx.IsLoaded) continue;
                     // A blank or non-numeric quantity or discount text throws here and lands in
                     // the catch, which leaves the labels showing the previous totals.
                     int cantidad = int.Parse(bx.lbcantidad.Text);
@@ -89,7 +92,7 @@ namespace SYNORIO.Ventas
             {
                 for (int i = 0; i <= lista.Children.Count - 1; i++)
                 {
-                    Producto bx = (Producto)lista.Children[i];
+                    Entidades.Controles.Producto bx = (Entidades.Controles.Producto)lista.Children[i];
                     if (bx.producto.idinventario == idinven)
                     {
                         consecutivo = 1;
@@ -133,7 +136,7 @@ namespace SYNORIO.Ventas
         {
             try
             {
-                Producto bx = (Producto)sender;
+                Entidades.Controles.Producto bx = (Entidades.Controles.Producto)sender;
                 // An empty quantity field is skipped so a cleared box does not trigger a
                 // recalculation.
                 if (!bx.lbcantidad.Text.Equals(""))
@@ -159,7 +162,7 @@ namespace SYNORIO.Ventas
             {
                 for (int i = 0; i <= lista.Children.Count - 1; i++)
                 {
-                    Producto bx = (Producto)lista.Children[i];
+                    Entidades.Controles.Producto bx = (Entidades.Controles.Producto)lista.Children[i];
 
                     
 

@@ -66,9 +66,9 @@ namespace SYNORIO.Ventas
                         // each loaded row starts at its default presentation.
                         producto.Prede = producto.PredePedido;
                         producto.Prese = producto.PredePedido;
-                        producto.cantidad = 1;
-                        // The selected price starts as the default presentation price, so a row
-                        // with quantity one is charged exactly that price.
+                        producto.cantidad = int.Parse(data["cantidad"].ToString());
+                        // The selected price starts as the default presentation price, so each
+                        // quoted pack is charged exactly that price.
                         producto.Prese.preciosel = producto.Prede.precio;
               
 

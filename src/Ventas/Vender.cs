@@ -59,7 +59,7 @@ namespace SYNORIO.Ventas
                 // otherwise the existing row is handled there and no new row is built.
                 if (localizar(pro.idinventario, pro.cantidad) == 0)
                 {
-                    Producto user = new Producto(pro);
+                    Entidades.Controles.Producto user = new Entidades.Controles.Producto(pro);
                     // The discount field stays hidden when no discount is configured or when the
                     // second sales permission is off.
                     if (Var.descuento == 0 || Var.permisosventas[1].Estado == 0)
