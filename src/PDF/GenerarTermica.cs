@@ -210,9 +210,8 @@ namespace SYNORIO.PDF
 
             try
             {
-                // PrintToFile is set before the printer name. Any failure is only written to the
-                // console, so the caller is not told that printing failed.
-                document.PrinterSettings.PrintToFile = true;
+                // Any failure is only written to the console, so the caller is not told that
+                // printing failed.
                 document.PrinterSettings.PrinterName = impresora;
                 document.Print();
 
