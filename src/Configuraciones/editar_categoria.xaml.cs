@@ -102,7 +102,7 @@ namespace SYNORIO.Configuraciones
             categoriaact.idcategoria = int.Parse(id);
             categoriaact.categoria = txtcategoria.Text;
             categoriaact.estado = 0;
-            if (cmbestado.SelectedIndex == 0)
+            if (cmbestado.SelectedIndex == 0 || categoria == null)
             {
                 categoriaact.estado = 1;
             }

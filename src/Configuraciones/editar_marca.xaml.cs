@@ -97,7 +97,7 @@ namespace SYNORIO.Configuraciones
             marcact.idMarca = int.Parse(id);
             marcact.marca = txtmarca.Text;
             marcact.estado = 0;
-            if (cmbestado.SelectedIndex == 0)
+            if (cmbestado.SelectedIndex == 0 || marca == null)
             {
                 marcact.estado = 1;
             }

@@ -105,7 +105,7 @@ namespace SYNORIO.Configuraciones
             proveedorNuevo.direccion = txtdireccion.Text;
             proveedorNuevo.telefono = txttelefono.Text;
             proveedorNuevo.estado = 0;
-            if (cmbestado.SelectedIndex == 0)
+            if (cmbestado.SelectedIndex == 0 || proveedor == null)
             {
                 proveedorNuevo.estado = 1;
             }
