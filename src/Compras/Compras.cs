@@ -374,10 +374,11 @@ namespace SYNORIO.Compras
                 {
                     // respuesta holds, in order: invoice id, supplier, invoice number, invoice
                     // date, and the already formatted amount.
-                    btcargarfac.Tag=cargarFactura.respuesta[0];
                     cmbproveedor.Text = cargarFactura.respuesta[1];
                     txtfactura.Text=cargarFactura.respuesta[2];
                     dpfechafactura.SelectedDate = DateTime.Parse(cargarFactura.respuesta[3]);
+                    // Set after the number and date, whose change handlers clear it.
+                    btcargarfac.Tag=cargarFactura.respuesta[0];
                     lbmonto.Content=cargarFactura.respuesta[4];
                     gridpro.Visibility = Visibility.Hidden;
 
@@ -550,7 +551,7 @@ namespace SYNORIO.Compras
                                 resultado.Add(new List<string>() { "productoplano", productoplano });
                                 resultado.Add(new List<string>() { "compra", txtcompra.Text });
                                 resultado.Add(new List<string>() { "minimo", txtminimo.Text });
-                                if (Var.vencimiento == 1)
+                                if (Var.vencimiento == 1 && chfecha.IsChecked == true)
                                 {
                                     // Lógica cuando Var.vencimiento es 1
                                     string convertido = dpfecha.SelectedDate.Value.ToString("yyyy-MM-dd");
@@ -558,8 +559,8 @@ namespace SYNORIO.Compras
                                 }
                                 else
                                 {
-                                    // With expiry tracking off, the same 1990-01-01 placeholder is
-                                    // sent instead of a real date.
+                                    // With expiry tracking off, or "Vence" unticked, the 1990-01-01
+                                    // placeholder is sent instead of a real date.
                                     resultado.Add(new List<string>() { "fecha", "1990-01-01" });
                                 }
                                 // This count includes incomplete rows. The request is sent only

@@ -563,6 +563,7 @@ namespace SYNORIO.Tablero
                 {
                     Informes.DetalleFactura df = new Informes.DetalleFactura();
                     df.idfactura = persona.Idventa;
+                    df.fecha = dpfecha.SelectedDate.Value.ToString("yyyy-MM-dd") + " " + persona.Hora;
                     // The detail dialog opens in the DialogHost identified as "RootDialog", which
                     // must exist in the window that contains this control.
                     await DialogHost.Show(df, "RootDialog");

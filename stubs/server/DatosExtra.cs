@@ -418,9 +418,9 @@ namespace SYNORIO.Servidor
         /// Replaces a product's packs with the rows of a matriz object {"1":[id, presentacion,
         /// cantidad, precio, prede, descuento, venta, bonificacion], ...} (values as strings or
         /// numbers). A row whose id is a pack of the product updates it; a row with id 0 or -1 (new)
-        /// updates the product's pack of the same name if there is one, else inserts a pack; the
-        /// product's packs missing from the matriz are deactivated. Nothing changes when the matriz
-        /// holds no valid row. Call inside the lock.
+        /// updates the product's pack of the same name if there is one, else inserts a pack; a blank
+        /// venta or bonificacion keeps the pack's value; the product's packs missing from the matriz
+        /// are deactivated. Nothing changes when the matriz holds no valid row. Call inside the lock.
         /// </summary>
         public static bool GuardarPresentaciones(int idproducto, JsonNode matriz)
         {
@@ -470,8 +470,15 @@ namespace SYNORIO.Servidor
                 pres.Precio = R2(Num(V(a, 3)));
                 pres.Prede = Ent(V(a, 4)) == 1 ? 1 : 0;
                 pres.Descuento = Ent(V(a, 5)) == 1 ? 1 : 0;
-                pres.CantidadCompra = Ent(V(a, 6));
-                pres.CantidadBoni = Ent(V(a, 7));
+                // The purchase screen sends venta and bonificacion blank: a blank keeps the pack's values.
+                if (V(a, 6).Trim() != "")
+                {
+                    pres.CantidadCompra = Ent(V(a, 6));
+                }
+                if (V(a, 7).Trim() != "")
+                {
+                    pres.CantidadBoni = Ent(V(a, 7));
+                }
                 pres.Estado = 1;
                 guardadas.Add(pres.IdPresentacion);
             }

@@ -110,8 +110,10 @@ namespace SYNORIO.Servidor
         }
 
         /// <summary>
-        /// Changes the line of the order with pack idpresentacion: its packs (cantidad), pack
-        /// (idpresentacionnueva, a pack of the same product) and discount per pack. "[]" when the
+        /// Changes the line of the order with pack idpresentacion: its packs, pack
+        /// (idpresentacionnueva, a pack of the same product) and discount per pack. cantidad is the
+        /// line's packs as the order screen shows and edits them, free packs included (cantidad +
+        /// bonificacion of cargar_todos.php), so the free packs are kept within it. "[]" when the
         /// order or line is not found.
         /// </summary>
         static async Task<IResult> UpdateItem(HttpRequest req)
@@ -136,7 +138,8 @@ namespace SYNORIO.Servidor
                 {
                     d.IdPresentacion = nueva.IdPresentacion;
                 }
-                d.Cantidad = cantidad;
+                d.Bonificacion = Math.Min(d.Bonificacion, cantidad);
+                d.Cantidad = cantidad - d.Bonificacion;
                 d.Descuento = Datos.R2(Math.Max(0, Datos.Num(p["descuento"])));
                 return Bien(d.IdDetalle);
             }

@@ -10,15 +10,14 @@ namespace SYNORIO.Servidor
             api.MapGet("tablero/cargartablero.php", CargarTablero);
         }
 
-        static readonly string[] Metodos = { "", "Efectivo", "Tarjeta", "Credito" };
-
         /// <summary>
         /// For the day fecha (unpadded): 1 the amount of the active sales, 2 customers registered
         /// that day, 3 returning customers (buyers that day who had bought before), 4 the number of
         /// active sales, 5 returns (sales voided and credit notes of that day), 6 the day's sales
-        /// (voided ones too), 7 the day's amount per payment method, 8 the amount of each day from
-        /// fechaant to fecha, 9 the day's products by units sold (top 10). The body is the nine
-        /// arrays one after another, each of 1..5 with exactly one element, no "[" inside a value.
+        /// (voided ones too), 7 the day's amount per store (the stores' pie chart), 8 the amount of
+        /// each day from fechaant to fecha, 9 the day's products by units sold (top 10). The body is
+        /// the nine arrays one after another, each of 1..5 with exactly one element, no "[" inside a
+        /// value.
         /// </summary>
         static async Task<IResult> CargarTablero(HttpRequest req)
         {
@@ -64,10 +63,10 @@ namespace SYNORIO.Servidor
                         ["tienda"] = Datos.SinCorchete(Datos.NombreTienda(v.IdTienda)),
                         ["estado"] = v.Estado.ToString()
                     }).ToList(),
-                    activas.GroupBy(v => v.MetodoPago).OrderBy(g => g.Key).Select(g => new Dictionary<string, object>
+                    activas.GroupBy(v => v.IdTienda).OrderBy(g => g.Key).Select(g => new Dictionary<string, object>
                     {
                         ["montos"] = Datos.R2(g.Sum(v => v.Total)),
-                        ["tienda"] = g.Key >= 1 && g.Key <= 3 ? Metodos[g.Key] : "Otro"
+                        ["tienda"] = Datos.SinCorchete(Datos.NombreTienda(g.Key))
                     }).ToList(),
                     Enumerable.Range(0, (int)(dia - desde).TotalDays + 1).Select(i => desde.AddDays(i)).Select(d => new Dictionary<string, object>
                     {
