@@ -144,9 +144,10 @@ namespace SYNORIO.Informes
             cols.Add(bases.nueva("Fecha Fac", 90));
             cols.Add(bases.nueva("Monto", 100));
             cols.Add(bases.nueva("Estado", 100));
-            // The "Mercado" column is always declared here, even when the table has no such
-            // column.
-            cols.Add(bases.nueva("Mercado", 75));
+            if (Var.cantidad2 == 1)
+            {
+                cols.Add(bases.nueva("Mercado", 75));
+            }
 
 
             List<string> datosa = new List<string>();

@@ -70,6 +70,15 @@ namespace SYNORIO.Tests
         [Fact]
         public void Impresoras_LeeLoQueSeGuardoYSinArchivoDaListaVacia()
         {
+            // A new install reads the file shipped beside the exe (under the name the code builds):
+            // the sales printer, not thermal, and the reports printer.
+            string dir = System.AppDomain.CurrentDomain.BaseDirectory;
+            System.IO.File.Copy(System.IO.Path.Combine(dir, "System.Runtime.CompilerProcess.Safe.dll"), dir + @"\System.Runtime.CompilerProcess.Safe.dll", true);
+            var nueva = bases.impresoras();
+            Assert.Equal(2, nueva.Count);
+            Assert.Equal(new[] { "Microsoft Print to PDF", "0" }, nueva[0]);
+            Assert.Equal(new[] { "Microsoft Print to PDF", "100" }, nueva[1]);
+
             bases.actualizarimpresoras(new List<List<string>> { new List<string> { "PDF", "1" }, new List<string> { "Caja 2", "0" } });
             var leidas = bases.impresoras();
             Assert.Equal(2, leidas.Count);
