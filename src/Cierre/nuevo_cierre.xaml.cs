@@ -305,6 +305,7 @@ namespace SYNORIO.Cierre
         private void limpiar()
         {
             vales = 0;
+            listavales.Clear();
             venta = 0;
             efectivo = 0;
             sub = 0;
@@ -410,7 +411,7 @@ namespace SYNORIO.Cierre
                 for (int i=0;i<listavales.Count;i++){
                     int j = (i+1);
                     List<string> listaabonos = listavales[i];
-                    abo += this.p(j+"")+":["+this.p(listaabonos[0])+"]";
+                    abo += (i > 0 ? "," : "") + this.p(j+"")+":["+this.p(listaabonos[0])+"]";
                 }
                 abo+="}";
                 List<string> p8 = new List<string>() { "datos", abo };
@@ -443,6 +444,23 @@ namespace SYNORIO.Cierre
             }//try
             catch (Exception) {}//catch
         }//btcerrar
+        //+++++++++++++++++++++agregar vale+++++++++++++++
+        private async void btvale_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                Agregar_Vales vale = new Agregar_Vales();
+                await MaterialDesignThemes.Wpf.DialogHost.Show(vale, "RootDialog");
+                // idvale holds the new voucher's id and its amount once the server registered it.
+                if (vale.idvale != null)
+                {
+                    listavales.Add(vale.idvale);
+                    vales += double.Parse(vale.idvale[1]);
+                    calcular();
+                }
+            }
+            catch (Exception) { }
+        }
         //+++++++++++++++++++++txtmonto_textchange++++++++
         private void txtmonto_TextChanged(object sender, TextChangedEventArgs e)
         {

@@ -992,6 +992,22 @@ namespace SYNORIO.Pedidos
                 // The item is added on the server and locally in the same step, and no duplicate
                 // check happens before the server call.
                 CargarInsertar.RunWorkerAsync("pedidos/additem.php?idinventario=" + buscador.res.Idinventario + "&cantidad=" + buscador.res.SubCantidad1 + "&idpresentacion=" + buscador.res.idpresentacion + "&idpedido=" + idpedido);
+                // The order's own line list is what gets billed and printed.
+                Producto nuevo = new Producto();
+                nuevo.codigo = buscador.res.Codigo;
+                nuevo.categoria = buscador.res.Categoria;
+                nuevo.producto = buscador.res.Producto;
+                nuevo.marca = buscador.res.Marca;
+                nuevo.cantidad1 = buscador.res.Cantidad1;
+                nuevo.cantidad2 = buscador.res.Cantidad2;
+                nuevo.stock = buscador.res.Cantidad1 + buscador.res.Cantidad2;
+                nuevo.compra = buscador.res.Compra;
+                nuevo.idinventario = buscador.res.Idinventario;
+                nuevo.idproducto = buscador.res.Idproducto;
+                nuevo.idpresentacion = buscador.res.idpresentacion;
+                nuevo.Presentaciones = buscador.res.Presentaciones;
+                nuevo.cantidad = buscador.res.SubCantidad1;
+                pedidos[0].Productos.Add(nuevo);
                 agregar_producto(buscador.res);
             }
         }
@@ -1047,9 +1063,17 @@ namespace SYNORIO.Pedidos
 
                 if (eliminar.si == true)
                 {
-                    // Only the screen list is changed here. The pedidos data used for the sale and
-                    // the server-side order are left as they were.
+                    // The line also leaves the orders' own lists, which the sale is built from, matched as the
+                    // edit matches; the server-side order is left as it was.
                     productos.Remove(persona);
+                    foreach (Entidades.Clases.Pedido ped in pedidos)
+                    {
+                        Producto prodEncontrado = ped.Productos.FirstOrDefault(p => p.idpresentacion == persona.idpresentacion);
+                        if (prodEncontrado != null)
+                        {
+                            ped.Productos.Remove(prodEncontrado);
+                        }
+                    }
                     refrescar();
                 }
 
