@@ -37,6 +37,7 @@ namespace SYNORIO.Informes
         BackgroundWorker AnularFactura = new BackgroundWorker();
         BackgroundWorker CargarDetalle = new BackgroundWorker();
         BackgroundWorker Reenviar = new BackgroundWorker();
+        BackgroundWorker Certificar = new BackgroundWorker();
 
         Conexion bases = new Conexion();
         List<string> datosimpresion = new List<string>();
@@ -80,6 +81,9 @@ namespace SYNORIO.Informes
 
             Reenviar.DoWork += ReenviarProceso;
             Reenviar.RunWorkerCompleted += ReenviarFin;
+
+            Certificar.DoWork += Cargar_CertificarProceso;
+            Certificar.RunWorkerCompleted += Cargar_CertificarFin;
         }
 
         private void ReenviarProceso(object sender, DoWorkEventArgs e)
@@ -511,7 +515,86 @@ namespace SYNORIO.Informes
 
         private async void btcertificar_Click(object sender, RoutedEventArgs e)
         {
-            
+            try
+            {
+                if (estado == 0)
+                {
+                    bases.mensajelibre(2, "Factura ya anulada", "Detalibre");
+                }
+                else
+                {
+                    if (!lbcerti.Content.ToString().Trim().Equals(""))
+                    {
+                        bases.mensajelibre(2, "Factura ya Certificada", "Detalibre");
+                    }
+                    else
+                    {
+                        Mensaje men = new Mensaje(3, "Realmente deseas Certificar esta Factura?");
+                        await DialogHost.Show(men, "DetalibreDialog");
+                        if (men.respuesta == 1)
+                        {
+                            // Date from the picker and time from the clock, with no zero padding.
+                            string fechadoc = dpfecha.SelectedDate.Value.Year.ToString() + "-" + dpfecha.SelectedDate.Value.Month.ToString() + "-" + dpfecha.SelectedDate.Value.Day.ToString() + " " + DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString();
+                            List<List<string>> datos = new List<List<string>>();
+                            datos.Add(new List<string> { "idfactura", this.idfactura });
+                            datos.Add(new List<string> { "fecha", fechadoc });
+                            cargalista.Visibility = Visibility.Visible;
+                            Certificar.RunWorkerAsync(datos);
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+        private void Cargar_CertificarProceso(object sender, DoWorkEventArgs e)
+        {
+            Entidades.Lectura res = bases.write(prefijo + "certificarlibre.php", (List<List<string>>)e.Argument);
+            e.Result = res;
+        }
+        private void Cargar_CertificarFin(object sender, RunWorkerCompletedEventArgs e)
+        {
+            try
+            {
+                Entidades.Lectura l = (Entidades.Lectura)e.Result;
+                if (l.Datos != null)
+                {
+                    dynamic json = JsonConvert.DeserializeObject(l.Datos[0].ToString());
+                    string certi = json["certificacion"].ToString();
+                    // An empty certification number is a failed certification.
+                    if (!certi.Equals(""))
+                    {
+                        lbcerti.Content = certi;
+                        lbserie.Content = json["serie"].ToString();
+                        lbnumero.Content = json["numero"].ToString();
+                        fechacertificacion = json["fechacertificacion"].ToString();
+                        lbfechacerti.Content = bases.FechaConvert(true, DateTime.Parse(fechacertificacion));
+                        datoscerti.Visibility = Visibility.Visible;
+                        if (Var.corpo != 0)
+                        {
+                            grenviar.Visibility = Visibility.Visible;
+                        }
+                        pncertificacion.Visibility = Visibility.Collapsed;
+                        cambios = true;
+                        bases.mensajelibre(1, "Certificacion Existosa", "Detalibre");
+                    }
+                    else
+                    {
+                        bases.mensajelibre(2, "Error de Certificacion, Reintenta de nuevo", "Detalibre");
+                    }
+                }
+                else
+                {
+                    bases.error("Detalibre");
+                }
+                cargalista.Visibility = Visibility.Collapsed;
+            }
+            catch (Exception ex)
+            {
+
+            }
         }
 
         private void Cargar_PDFProceso(object sender, DoWorkEventArgs e)

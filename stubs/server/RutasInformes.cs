@@ -3,8 +3,8 @@
 // and their payments, stock, expiry, stock value, units per month, best and unsold products, orders;
 // and the actions of the invoice detail windows: the invoice and its lines, certifying a pending
 // sale, voiding a sale or some of its lines (the stock goes back), voiding with the tax authority,
-// voiding a free invoice and resending a document. Every answer is computed from the stored
-// documents for the filter sent.
+// voiding or certifying a free invoice and resending a document. Every answer is computed from the
+// stored documents for the filter sent.
 using System.Text.Json.Nodes;
 
 namespace SYNORIO.Servidor
@@ -28,6 +28,7 @@ namespace SYNORIO.Servidor
             api.MapGet("informes/detallefacturalibre.php", DetalleFacturaLibre);
             api.MapGet("informes/cargardetallelibre.php", CargarDetalleLibre);
             api.MapPost("informes/anularfacturalibre.php", AnularFacturaLibre);
+            api.MapPost("informes/certificarlibre.php", CertificarLibre);
             api.MapGet("informes/stockbajo.php", StockBajo);
             api.MapGet("informes/vencimientos.php", Vencimientos);
             api.MapGet("informes/financiero.php", Financiero);
@@ -316,6 +317,54 @@ namespace SYNORIO.Servidor
                 }
                 f.Estado = 0;
                 return Bien();
+            }
+        }
+
+        /// <summary>
+        /// Certifies a stored, active free invoice issued as a comprobante through the tax
+        /// authority stand-in, as libre/generarfacturalibre.php does for tipo 1; fecha (the date
+        /// picked) is kept as its certification date. An empty certificacion when the invoice is
+        /// unknown, voided or already certified.
+        /// </summary>
+        static async Task<IResult> CertificarLibre(HttpRequest req)
+        {
+            var p = await Datos.Leer(req);
+            lock (Datos.Bloqueo)
+            {
+                var s = Datos.Sesion(p.Code);
+                if (s == null)
+                {
+                    return Datos.SinSesion();
+                }
+                var f = LibreDe(s, p.Int("idfactura"));
+                if (f == null || f.Estado != 1 || f.Certificacion != "")
+                {
+                    return FalloCertificacion("La factura no existe, esta anulada o ya esta certificada");
+                }
+                var cert = Datos.Certificar(Datos.ConfigDe(f.IdTienda).afiliacion == "GEN" ? "FACT" : "FPEQ", f.Nit, f.Total);
+                if (!cert.Ok)
+                {
+                    return FalloCertificacion(cert.Mensaje);
+                }
+                f.Tipo = 1;
+                f.Certificacion = cert.Autorizacion;
+                f.Serie = cert.Serie;
+                f.Numero = cert.Numero;
+                f.FechaCertificacion = Datos.Fecha(p["fecha"]) ?? cert.Fecha;
+                f.Link = Datos.Enlace(req, "libre/documento/" + f.IdFacturaLibre + ".pdf");
+                return Datos.Json(new[]
+                {
+                    new Dictionary<string, object>
+                    {
+                        ["resultado"] = "true",
+                        ["certificacion"] = f.Certificacion,
+                        ["serie"] = f.Serie,
+                        ["numero"] = f.Numero,
+                        ["fechacertificacion"] = Datos.Texto(f.FechaCertificacion.Value),
+                        ["link"] = f.Link,
+                        ["mensaje"] = "Factura libre No. " + f.IdFacturaLibre + " certificada"
+                    }
+                });
             }
         }
 
