@@ -50,8 +50,8 @@ namespace SYNORIO.Cierre
             try
             {
                 Lectura read = (Lectura)e.Result;
-                // A null reply throws inside the try; the progress bar then stays visible and the
-                // dialog stays open.
+                // A null reply throws inside the try; the catch then hides the progress bar and
+                // shows a message, leaving the dialog open.
                 if (read.Datos != null)
                 {
                     for (var i = 0; i < ((Newtonsoft.Json.Linq.JContainer)read.Datos).Count; i++)
@@ -69,10 +69,16 @@ namespace SYNORIO.Cierre
                     carga.Visibility = Visibility.Collapsed;
                     DialogHost.CloseDialogCommand.Execute("RootDialog", btcerrar);
                 }
+                else
+                {
+                    carga.Visibility = Visibility.Collapsed;
+                    bases.mensajelibre(2, "No se pudo agregar el vale", "Vale");
+                }
             }
             catch (Exception ex)
             {
-
+                carga.Visibility = Visibility.Collapsed;
+                bases.mensajelibre(2, "No se pudo agregar el vale", "Vale");
             }
         }
 
