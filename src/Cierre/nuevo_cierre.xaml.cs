@@ -297,8 +297,17 @@ namespace SYNORIO.Cierre
                     }
                     carga.Visibility = Visibility.Hidden;
                 }
+                else
+                {
+                    carga.Visibility = Visibility.Hidden;
+                    bases.mensaje(4, "No se pudo realizar el cierre");
+                }
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                carga.Visibility = Visibility.Hidden;
+                bases.mensaje(4, "No se pudo realizar el cierre");
+            }
         }
         #endregion
         //+++++++++++++++++++++++limpiar+++++++++++++++++++
@@ -477,15 +486,16 @@ namespace SYNORIO.Cierre
         {
             try
             {
-                // With no row selected, SelectedIndex is -1 and this throws, which the catch
-                // ignores. The grid is bound to grd1.DefaultView, so this index matches the
-                // DataTable row only while the view is unsorted.
-                string idfa = grd1.Rows[grid1.SelectedIndex].ItemArray[0].ToString();
+                // With no row selected, SelectedItem is null and this throws, which the catch
+                // ignores. The grid is bound to grd1.DefaultView, so the selected item is a
+                // DataRowView of the row shown, whether the view is sorted or not.
+                DataRow fila = ((DataRowView)grid1.SelectedItem).Row;
+                string idfa = fila.ItemArray[0].ToString();
                 if (!idfa.Equals(""))
                 {
                     Informes.DetalleFactura of = new Informes.DetalleFactura();
                     of.idfactura = idfa;
-                    of.fecha = grd1.Rows[grid1.SelectedIndex].ItemArray[1].ToString() + " " + grd1.Rows[grid1.SelectedIndex].ItemArray[2].ToString();
+                    of.fecha = fila.ItemArray[1].ToString() + " " + fila.ItemArray[2].ToString();
                     await MaterialDesignThemes.Wpf.DialogHost.Show(of, "RootDialog");
                 }//if
             }
