@@ -48,6 +48,7 @@ namespace SYNORIO.Clientes
             try {
                 Lectura resultado = (Lectura)e.Result;
                 if (resultado.Datos != null) {
+                    clientes.Clear();
                     for (int i = 0; i < resultado.Datos.Count; i++) {
                         dynamic dato = JsonConvert.DeserializeObject(resultado.Datos[i].ToString());
                         ECliente persona = new ECliente {
@@ -122,7 +123,7 @@ namespace SYNORIO.Clientes
                 Console.WriteLine("clientes x");
                 // RunWorkerAsync throws if the worker is still busy. A second Loaded event during
                 // a load is ignored by the empty catch. If the load had finished, a second run
-                // adds the customers again as duplicates.
+                // replaces the list with the customers it reads.
                 Cargar_Clientes.RunWorkerAsync();
             } catch (Exception) { }
         }
