@@ -218,7 +218,7 @@ namespace SYNORIO.Clientes
         private void btver_Click(object sender, RoutedEventArgs e)
         {
             ECredito resultado = (sender as Button)?.Tag as ECredito;
-            if (resultado != null)
+            if (resultado != null && !CargarAbonos.IsBusy)
             {
                 carga.Visibility = Visibility.Visible;
                 // Set before starting the worker because Cargar_AbonosProceso builds its query
