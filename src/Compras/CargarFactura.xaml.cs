@@ -20,8 +20,8 @@ namespace SYNORIO.Compras
     public partial class CargarFactura : UserControl
     {
         /// <summary>
-        /// Backs the grid through its DefaultView; with no sort applied, a grid row index is also a
-        /// row index in this table, which both pick handlers rely on.
+        /// Backs the grid through its DefaultView; a grid row index is a row index in that view,
+        /// sorted or not, which both pick handlers rely on.
         /// </summary>
         DataTable grd1 = new DataTable();
         private BackgroundWorker Cargar = new BackgroundWorker();
@@ -107,11 +107,11 @@ namespace SYNORIO.Compras
                 if (!(grid1.SelectedIndex < 0))
                 {
                     respuesta = new List<string>();
-                    respuesta.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[0].ToString());
-                    respuesta.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[1].ToString());
-                    respuesta.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[2].ToString());
-                    respuesta.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[3].ToString());
-                    respuesta.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[4].ToString());
+                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[0].ToString());
+                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[1].ToString());
+                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[2].ToString());
+                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[3].ToString());
+                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[4].ToString());
                     // Closes the dialog host identified as "RootDialog", using the close button as
                     // the command target.
                     DialogHost.CloseDialogCommand.Execute("RootDialog", btcerrar);
@@ -126,11 +126,11 @@ namespace SYNORIO.Compras
                 if (!(grid1.SelectedIndex < 0))
                 {
                     respuesta = new List<string>();
-                    respuesta.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[0].ToString());
-                    respuesta.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[1].ToString());
-                    respuesta.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[2].ToString());
-                    respuesta.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[3].ToString());
-                    respuesta.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[4].ToString());
+                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[0].ToString());
+                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[1].ToString());
+                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[2].ToString());
+                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[3].ToString());
+                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[4].ToString());
                     DialogHost.CloseDialogCommand.Execute("RootDialog", btcerrar);
                 }
                 else
