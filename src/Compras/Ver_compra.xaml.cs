@@ -24,6 +24,7 @@ namespace SYNORIO.Compras
         string prefijo = "compras/";
         string idcompra = "0";
         DataTable grd1 = new DataTable();
+        DataRow filaanulada = null;
         public bool anulacion=false;
         public Ver_compra(string idcom, int tipo)
         {
@@ -129,13 +130,15 @@ namespace SYNORIO.Compras
                 {
                     // Column 1 is the combined "categoria producto marca" text and column 0 the
                     // detail id, so this order must match the columns added in the constructor.
-                    Mensaje ventana = new Mensaje(3, "Deseas Anular la compra de " + grd1.Rows[grid1.SelectedIndex].ItemArray[1].ToString() + "?");
+                    DataRow fila = ((DataRowView)grid1.SelectedItem).Row;
+                    Mensaje ventana = new Mensaje(3, "Deseas Anular la compra de " + fila.ItemArray[1].ToString() + "?");
                     await MaterialDesignThemes.Wpf.DialogHost.Show(ventana, "VerComprasDialog");
                     if (ventana.respuesta == 1)
                     {
                         carga.Visibility = Visibility.Visible;
 
-                        Anular.RunWorkerAsync(grd1.Rows[grid1.SelectedIndex].ItemArray[0].ToString());
+                        Anular.RunWorkerAsync(fila.ItemArray[0].ToString());
+                        filaanulada = fila;
                     }
                 }
                 else { bases.mensajelibre(2, "Selecciona una fila antes", "VerCompras"); }
@@ -241,10 +244,8 @@ namespace SYNORIO.Compras
                         string result = json["resultado"].ToString();
                         if (result.Equals("bien"))
                         {
-                            // Removes by the grid's current selection at completion time, not the
-                            // row that was confirmed; the selection has to stay on that row while
-                            // the request runs, or a different row is dropped from the table.
-                            grd1.Rows.RemoveAt(grid1.SelectedIndex);
+                            // Removes the row that was confirmed, kept when the request started.
+                            grd1.Rows.Remove(filaanulada);
                             bases.mensajelibre(1, "Anulacion Exitosa", "VerCompras");
                         }
                         else
