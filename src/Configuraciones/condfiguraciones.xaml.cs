@@ -162,13 +162,16 @@ namespace SYNORIO.Configuraciones
                     cmbimpresorainformes.Items.Add(impresora);
                 }
 
-                var ventas = Var.impresorasprede[0];
-                var informes = Var.impresorasprede[1];
+                if (Var.impresorasprede.Count > 0)
+                {
+                    var ventas = Var.impresorasprede[0];
+                    var informes = Var.impresorasprede[1];
 
-                cmbimpresoraventas.Text = ventas[0];
-                cmbimpresorainformes.Text = informes[0];
+                    cmbimpresoraventas.Text = ventas[0];
+                    cmbimpresorainformes.Text = informes[0];
 
-                chtermica.IsChecked = ventas[1].Equals("1");
+                    chtermica.IsChecked = ventas[1].Equals("1");
+                }
 
                 // Usuario actual
                 foreach (Usuario u in Var.usuarios)
