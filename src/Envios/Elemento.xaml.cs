@@ -96,7 +96,9 @@ namespace SYNORIO.Envios
                         s2 = producto.Compra * c2;
                     }
 
-                    lbsub.Text = "Q. " + string.Format("{0:C}", producto.Sub).Substring(1);
+                    producto.SubCantidad1 = c1;
+                    producto.SubCantidad2 = c2;
+                    lbsub.Text = "Q. " + string.Format("{0:C}", s1 + s2).Substring(1);
 
                     OnDatosGuardados(this, EventArgs.Empty);
                 }
