@@ -166,6 +166,7 @@ namespace SYNORIO.Envios
                     // Rebuilds the printed-store list by matching the names shown in listtienda
                     // against Var.tiendas, because the list box holds plain names, not Tiendas
                     // objects.
+                    tiendaen.Clear();
                     for (int b = 0; b < listtienda.Items.Count; b++)
                     {
                         foreach (Tiendas tien in Var.tiendas)
@@ -506,6 +507,10 @@ namespace SYNORIO.Envios
         /// </summary>
         private void btfin_Click(object sender, RoutedEventArgs e)
         {
+            if (FinalizarEnvio.IsBusy)
+            {
+                return;
+            }
             foreach (ProductoEnvio p in productos)
             {
                 if (p.SubCantidad1 == 0 && p.SubCantidad2 == 0) 
