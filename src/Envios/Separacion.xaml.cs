@@ -61,8 +61,8 @@ namespace SYNORIO.Envios
             lbcantidad1.Content = pr.Cantidad1;
             lbcantidad2.Content = pr.Cantidad2;
 
-            // Handlers are attached once here; btaceptar_Click starts the worker, and a second
-            // start while it is still busy throws.
+            // Handlers are attached once here; btaceptar_Click starts the worker and ignores
+            // clicks while it is still busy.
             CargarCodigo.DoWork += Cargar_CodigoProceso;
             CargarCodigo.RunWorkerCompleted += Cargar_CodigoFin;
         }
@@ -121,6 +121,10 @@ namespace SYNORIO.Envios
         }
         private void btaceptar_Click(object sender, RoutedEventArgs e)
         {
+            if (CargarCodigo.IsBusy)
+            {
+                return;
+            }
             List<Object> asigns = new List<object>();
             ButtonProgressAssist.SetIsIndeterminate(btaceptar, true);
             int cant1 = 0, cant2 = 0;
@@ -144,9 +148,14 @@ namespace SYNORIO.Envios
                 }
                
                 // The input filter limits typing, but pasted text can still reach here, where a
-                // non-numeric value makes int.Parse throw.
-                int c1 = int.Parse(item.txtcantidad.Text);
-                int c2 = int.Parse(item.txtcantidad2.Text);
+                // non-numeric value is rejected.
+                int c1, c2;
+                if (!int.TryParse(item.txtcantidad.Text, out c1) || !int.TryParse(item.txtcantidad2.Text, out c2))
+                {
+                    bases.mensajelibre(2, "El campo de Cantidad debe ser numérico", "Deta");
+                    ButtonProgressAssist.SetIsIndeterminate(btaceptar, false);
+                    return;
+                }
                 int ti = idtienda(item.txtienda.Content.ToString());
                 Console.WriteLine(ti.ToString()+ " idti");
                 asigns.Add(new { id = ti, cant1 = c1, cant2 = c2});
