@@ -22,8 +22,11 @@ namespace SYNORIO.Excel
         public void Generar()
         {
             Excel.Application excelApp = new Excel.Application();
+            Excel.Workbook workbook = null;
+            try
+            {
 
-            Excel.Workbook workbook = excelApp.Workbooks.Add(Type.Missing);
+            workbook = excelApp.Workbooks.Add(Type.Missing);
             // Adds a sheet in front, then renames whichever sheet is first.
             workbook.Sheets.Add();
             wSheet = workbook.Worksheets[1];
@@ -104,12 +107,19 @@ namespace SYNORIO.Excel
             // The file is written to ruta. The workbook is closed without saving again, and Excel
             // is quit so the process does not linger.
             workbook.SaveAs(ruta);
-            workbook.Close(false);
-            ReleaseObject(workbook);
-            excelApp.Quit();
-            ReleaseObject(excelApp);
-            // Collects the released COM wrappers so the Excel process can exit.
-            System.GC.Collect();
+            }
+            finally
+            {
+                if (workbook != null)
+                {
+                    workbook.Close(false);
+                    ReleaseObject(workbook);
+                }
+                excelApp.Quit();
+                ReleaseObject(excelApp);
+                // Collects the released COM wrappers so the Excel process can exit.
+                System.GC.Collect();
+            }
         }
 
         private void ReleaseObject(object o)
