@@ -78,8 +78,7 @@ namespace SYNORIO.FacturaLibre
 
         /// <summary>
         /// Runs on a worker thread. It only reads fields filled in beforehand on the UI thread. Any
-        /// failure while printing is swallowed, so the success message in Cargar_PDFFin still
-        /// shows.
+        /// failure while printing is passed on to Cargar_PDFFin through the worker's error.
         /// </summary>
         private void Cargar_PDFProceso(object sender, DoWorkEventArgs e)
         {
@@ -166,6 +165,7 @@ namespace SYNORIO.FacturaLibre
             }
             catch (Exception)
             {
+                throw;
             }
 
 
@@ -174,13 +174,20 @@ namespace SYNORIO.FacturaLibre
         }
 
         /// <summary>
-        /// Always reports success and resets the screen for a new sale, whatever happened in the
-        /// print worker.
+        /// Reports success or the print error, then resets the screen for a new sale either way:
+        /// the sale is already stored, so paying again would store it twice.
         /// </summary>
         private void Cargar_PDFFin(object sender, RunWorkerCompletedEventArgs e)
         {
             cargalista.Visibility = Visibility.Collapsed;
-            bases.mensaje(1, "Venta Existosa");
+            if (e.Error != null)
+            {
+                bases.mensaje(2, "No se pudo imprimir el documento: " + e.Error.Message);
+            }
+            else
+            {
+                bases.mensaje(1, "Venta Existosa");
+            }
 
             limpiar();
         }
@@ -861,8 +868,8 @@ namespace SYNORIO.FacturaLibre
 
         /// <summary>
         /// Entry point for both the first attempt and a retry. The detail lines are cleared at the
-        /// start, but datosimpresion, datosproductos and parametrosventa are not, so a retry after
-        /// a failed certification adds its entries to those left from the earlier call.
+        /// start and parametrosventa is rebuilt before sending; datosimpresion and datosproductos
+        /// are filled only once the sale is accepted, and limpiar empties them after printing.
         /// </summary>
         void pagar()
         {
@@ -1200,6 +1207,7 @@ namespace SYNORIO.FacturaLibre
                             // Each parameter is a pair of name and value. The order here (datos,
                             // cliente, matriz, corpo) is the order in which they are passed to
                             // bases.write.
+                            parametrosventa = new List<List<string>>();
                             parametrosventa.Add(pardatos);
                             parametrosventa.Add(parcliente);
                             parametrosventa.Add(parmatriz);
