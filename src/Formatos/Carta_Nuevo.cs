@@ -37,10 +37,10 @@ namespace SYNORIO.Formatos
                 {
                     nu = "No. " + docu.numero;
                 }
-                // Existence is checked on formato.logo, but the image is loaded from Var.logo.
+                // Existence is checked on formato.logo, and the image is loaded from the same path.
                 if (File.Exists(formato.logo))
                 {
-                    Image image = Image.FromFile(Var.logo);
+                    Image image = Image.FromFile(formato.logo);
                     RectangleF drawRect = new RectangleF(600, 30, 200, 100);
                     e.Graphics.DrawImage(image, drawRect);
                 }
@@ -394,9 +394,11 @@ namespace SYNORIO.Formatos
                         // The QR image is read from the application folder with no existence
                         // check; Image.FromFile throws if the file is missing, which ends
                         // printing.
-                        Image imag2 = Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + "\\qr.png");
-                        RectangleF drawRect12 = new RectangleF(50, 890, 130, 130);
-                        e.Graphics.DrawImage(imag2, drawRect12);
+                        using (Image imag2 = Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + "\\qr.png"))
+                        {
+                            RectangleF drawRect12 = new RectangleF(50, 890, 130, 130);
+                            e.Graphics.DrawImage(imag2, drawRect12);
+                        }
                         caja_abajo(e, 200, 900, 600, 80, negro, 1);
                         espaciado = 905;
                         texto(e, Brushes.Black, 12, Var.mensaje1, 210, 450, 0, false, true);
