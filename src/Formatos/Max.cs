@@ -178,6 +178,7 @@ namespace SYNORIO.Formatos
                 // Width of the description column. Descriptions wrap within it, and the wrapped
                 // height decides how tall the row is.
                 int anchoarticulos = 280;
+                int inicio = indice;
                 //factura
                 for (int i = indice; i < docu.items.Count; i++)
                 {
@@ -188,12 +189,12 @@ namespace SYNORIO.Formatos
                     // Projected bottom of this row plus a 20 margin, used to test whether the row
                     // fits.
                     float peso = espaciado+ desa+20;
-                    // Normal limit is 30 below the box bottom. On an invoice the last item must
+                    // Normal limit is 30 below the box bottom. The last item must
                     // end above the box bottom itself, leaving room for the totals band inside the
                     // box.
                     float totaltop = CajaH + t1 +30;
                     bool ult = (i == docu.items.Count-1);
-                    if (tipos == 1 && ult) { totaltop = CajaH + t1; }
+                    if (ult) { totaltop = CajaH + t1; }
 
                     if (peso < totaltop)
                     {
@@ -225,10 +226,11 @@ namespace SYNORIO.Formatos
                     else
                     {
                         // Overflow allowance. A row past the normal limit is still printed while
-                        // it ends above 970, except for an invoice's last item, which must go to a
-                        // new page with the totals. Otherwise the loop stops and the remaining
-                        // items move to the next page.
-                        if (peso < 970 && !(tipos == 1 && ult))
+                        // it ends above 970, except for the last item, which must go to a
+                        // new page with the totals. The first row of a page is always printed,
+                        // as it would not fit on a new page either. Otherwise the loop stops and
+                        // the remaining items move to the next page.
+                        if ((peso < 970 && !ult) || i == inicio)
                         {
                             texto(e, System.Drawing.Brushes.Black, 11, (d.cantidad).ToString() + "", 60, 450);
                             espaciado = anterior;
@@ -369,6 +371,8 @@ namespace SYNORIO.Formatos
 
 
                     }
+                    subtotal = 0;
+                    subtotaldescuento = 0;
                     // Tells the printer to call the handler again. Items resume from indice on the
                     // next page.
                     e.HasMorePages = true;
