@@ -354,7 +354,7 @@ namespace SYNORIO.Informes
                 carga.Visibility = Visibility.Visible; //visible
                 // With nothing selected, SelectedIndex is -1 and the lookup throws; the catch then
                 // skips the request but leaves the progress bar visible.
-                string id = grd1.Rows[grid1.SelectedIndex].ItemArray[0].ToString();
+                string id = grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[0].ToString();
                 //ordenando
                 List<string> db1 = new List<string> { "idcierre", id };
                 List<List<string>> envio = new List<List<string>> { db1 };
@@ -370,13 +370,13 @@ namespace SYNORIO.Informes
             try
             {
                 // Column 0 is the invoice id; an empty id opens nothing.
-                string idfa = grd2.Rows[grid2.SelectedIndex].ItemArray[0].ToString();
+                string idfa = grd2.DefaultView[grid2.SelectedIndex].Row.ItemArray[0].ToString();
                 if (!idfa.Equals(""))
                 {
                     DetalleFactura detalle = new DetalleFactura();
                     detalle.idfactura = idfa;
                     // The dialog gets date and time joined from the Fecha and Hora columns.
-                    detalle.fecha = grd2.Rows[grid2.SelectedIndex].ItemArray[1].ToString() + " " + grd2.Rows[grid2.SelectedIndex].ItemArray[2].ToString();
+                    detalle.fecha = grd2.DefaultView[grid2.SelectedIndex].Row.ItemArray[1].ToString() + " " + grd2.DefaultView[grid2.SelectedIndex].Row.ItemArray[2].ToString();
                     await DialogHost.Show(detalle, "RootDialog");
                 }
             }
