@@ -320,9 +320,10 @@ namespace SYNORIO.Informes
         {
             try
             {
-                // Indexes grd1 by the grid's SelectedIndex, which matches only while the view
-                // stays unsorted. A double click with no selection gives -1 and ends in the catch.
-                string idcompra = grd1.Rows[grid1.SelectedIndex].ItemArray[0].ToString();
+                // Takes the row behind the grid's selected item, so sorting the view does not
+                // change it. A double click with no selection gives null and ends in the catch.
+                DataRow fila = ((DataRowView)grid1.SelectedItem).Row;
+                string idcompra = fila.ItemArray[0].ToString();
 
                 if (!idcompra.Equals(""))
                 {
@@ -332,10 +333,10 @@ namespace SYNORIO.Informes
 
                     // Passes the proveedor, factura, invoice date and the formatted monto, in that
                     // order.
-                    dat.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[1].ToString());
-                    dat.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[3].ToString());
-                    dat.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[4].ToString());
-                    dat.Add(grd1.Rows[grid1.SelectedIndex].ItemArray[5].ToString());
+                    dat.Add(fila.ItemArray[1].ToString());
+                    dat.Add(fila.ItemArray[3].ToString());
+                    dat.Add(fila.ItemArray[4].ToString());
+                    dat.Add(fila.ItemArray[5].ToString());
 
                     detalleCompra.datos = dat;
 
