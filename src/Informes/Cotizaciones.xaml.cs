@@ -307,18 +307,19 @@ namespace SYNORIO.Informes {
         }
 
         /// <summary>
-        /// grd1 row indexes are used directly with SelectedIndex, which holds only while the grid
-        /// shows grd1's default view unsorted.
+        /// The row is taken from the grid's selected item, so it matches the shown row even when
+        /// the grid is sorted.
         /// </summary>
         async private void grid1_MouseDoubleClick(object sender, MouseButtonEventArgs e) {
             try {
-                string idfa = grd1.Rows[grid1.SelectedIndex].ItemArray[0].ToString();
+                DataRow fila = ((DataRowView)grid1.SelectedItem).Row;
+                string idfa = fila.ItemArray[0].ToString();
                 Console.WriteLine("genera " + idfa);
                 if (!idfa.Equals("")) {
                     // Passes NIT, client and address (columns 2, 1, 3) to the detail dialog, in
                     // that order.
-                    var crea = new DetalleCotizacion(grd1.Rows[grid1.SelectedIndex].ItemArray[2].ToString(), grd1.Rows[grid1.SelectedIndex].ItemArray[1].ToString(), grd1.Rows[grid1.SelectedIndex].ItemArray[3].ToString());
-                    crea.idfactura = grd1.Rows[grid1.SelectedIndex].ItemArray[0].ToString();
+                    var crea = new DetalleCotizacion(fila.ItemArray[2].ToString(), fila.ItemArray[1].ToString(), fila.ItemArray[3].ToString());
+                    crea.idfactura = fila.ItemArray[0].ToString();
                     await DialogHost.Show(crea, "RootDialog");
                     // The report is loaded again only when the detail dialog reports changes.
                     if (crea.cambios) {
