@@ -380,17 +380,18 @@ namespace SYNORIO.Informes
         {
             try
             {
-                // The row is taken from grd1 by the grid's SelectedIndex, which assumes the view
-                // is unsorted; with no selection the index is -1 and the empty catch swallows the
+                // The row is taken from the grid's selected item, so the view's sort order does
+                // not matter; with no selection the item is null and the empty catch swallows the
                 // error.
-                string idfa = grd1.Rows[grid1.SelectedIndex].ItemArray[0].ToString();
+                DataRowView fila = (DataRowView)grid1.SelectedItem;
+                string idfa = fila.Row.ItemArray[0].ToString();
                 Console.WriteLine("genera "+idfa);
                 if (!idfa.Equals(""))
                 {
                     DetalleFactura detalle = new DetalleFactura();
                     detalle.idfactura = idfa;
-                    detalle.fecha = grd1.Rows[grid1.SelectedIndex].ItemArray[1].ToString() + " " +
-                        grd1.Rows[grid1.SelectedIndex].ItemArray[2].ToString();
+                    detalle.fecha = fila.Row.ItemArray[1].ToString() + " " +
+                        fila.Row.ItemArray[2].ToString();
 
                     await DialogHost.Show(detalle, "RootDialog");
                     Console.WriteLine("entro");
