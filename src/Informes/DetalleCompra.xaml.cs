@@ -102,8 +102,8 @@ namespace SYNORIO.Informes
             try
             {
                 Lectura dato = (Lectura)e.Result;
-                // With no data, the progress bar stays visible because it is collapsed only after
-                // rows are added.
+                // With an empty reply, the progress bar stays visible because it is collapsed only
+                // after rows are added; a failed read is reported.
                 if (dato.Datos != null)
                 {
                     for (int i = 0; i < dato.Datos.Count; i++)
@@ -154,9 +154,16 @@ namespace SYNORIO.Informes
                     }
                     cargalista.Visibility = System.Windows.Visibility.Collapsed;
                 }
+                else if (!dato.Estado)
+                {
+                    cargalista.Visibility = System.Windows.Visibility.Collapsed;
+                    bases.error("Com");
+                }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                cargalista.Visibility = System.Windows.Visibility.Collapsed;
+                System.Windows.MessageBox.Show("Error al cargar los detalles: " + ex.Message);
             }
         }
 
