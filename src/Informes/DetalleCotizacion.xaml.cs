@@ -182,6 +182,10 @@ namespace SYNORIO.Informes
 
         private void btreimprimir_Click(object sender, RoutedEventArgs e)
         {
+            if (CargarPDF.IsBusy)
+            {
+                return;
+            }
             // These lists are shared with the print worker and are refilled on every reprint.
             // Clearing them first keeps a second reprint from appending lines to the first one.
             detalles.Clear();
@@ -271,8 +275,7 @@ namespace SYNORIO.Informes
 
             // The worker reads termica, datosimpresion, detalles, datosproductos and impresora on
             // another thread, so every one of them must be filled before this call. Clicking again
-            // while a print is still running makes RunWorkerAsync throw, because the worker is
-            // busy.
+            // while a print is still running is ignored at the top of this handler.
             CargarPDF.RunWorkerAsync();
         }
 
@@ -312,8 +315,13 @@ namespace SYNORIO.Informes
         {
 
             cargalista.Visibility = Visibility.Collapsed;
-            // cer is never set to true here, so the success message is always shown.
-            if (!cer)
+            // cer is never set to true here, so the success message is shown unless printing
+            // failed.
+            if (e.Error != null)
+            {
+                bases.mensajelibre(2, e.Error.Message, "Deta");
+            }
+            else if (!cer)
             {
                 Console.WriteLine("desppues");
                 bases.mensajelibre(1, "Reimpresion Existosa", "Deta");
