@@ -96,12 +96,19 @@ namespace SYNORIO.Informes
         }
 
         /// <summary>
-        /// Reports the document as sent without looking at e.Result or e.Error, so a failed read
-        /// shows the same message.
+        /// Reports the document as sent only when the read finished without an error and with a
+        /// true Estado; otherwise an error is shown.
         /// </summary>
         private void ReenviarFin(object sender, RunWorkerCompletedEventArgs e)
         {
-            bases.mensajelibre(1, "Documento Enviado", "Deta");
+            if (e.Error != null || e.Result == null || !((Lectura)e.Result).Estado)
+            {
+                bases.error("Deta");
+            }
+            else
+            {
+                bases.mensajelibre(1, "Documento Enviado", "Deta");
+            }
             this.cargalista.Visibility = Visibility.Hidden;
         }
 
