@@ -12,7 +12,9 @@ namespace SYNORIO.Informes {
 
     /// <summary>
     /// Each report is created only when the permission entry at its index has Estado 1; otherwise
-    /// its tab stays empty and disabled. Var.permisosinformes needs at least 11 entries.
+    /// its tab stays empty and disabled. Cotizaciones has no permission of its own (entry 8 is
+    /// "Ocultar ganancia") and always loads, so one tab is always active. Var.permisosinformes
+    /// needs at least 11 entries.
     /// </summary>
     private void UserControl_Loaded(object sender, RoutedEventArgs e) {
       if(Var.permisosinformes[0].Estado == 1) {
@@ -108,8 +110,7 @@ namespace SYNORIO.Informes {
       }
 
       if(item8.IsEnabled == false) {
-        Utilidades.Conexion bd = new Utilidades.Conexion();
-        bd.mensaje(2, "No hay ningun informe activo en permisos");
+        tab1.SelectedIndex = 8;
       }
 
       if(item9.IsEnabled == false) {
