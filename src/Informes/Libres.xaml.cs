@@ -239,16 +239,17 @@ namespace SYNORIO.Informes
         {
             try
             {
-                // Rows are looked up by SelectedIndex on grd1. This assumes the grid view matches
-                // the table order, which stops holding once the user sorts a column. With nothing
-                // selected the index is -1, which throws and is swallowed.
-                string idfa = grd1.Rows[grid1.SelectedIndex].ItemArray[0].ToString();
+                // The row is taken from the grid's selected item, so it stays correct after the
+                // user sorts a column. With nothing selected the item is null, which throws and
+                // is swallowed.
+                DataRowView fila = (DataRowView)grid1.SelectedItem;
+                string idfa = fila.Row.ItemArray[0].ToString();
                 Console.WriteLine("genera " + idfa);
                 if (!idfa.Equals(""))
                 {
                     DetalleFacturaLibre df = new DetalleFacturaLibre();
                     df.idfactura = idfa;
-                    df.fecha = grd1.Rows[grid1.SelectedIndex].ItemArray[1].ToString() + " " + grd1.Rows[grid1.SelectedIndex].ItemArray[2].ToString();
+                    df.fecha = fila.Row.ItemArray[1].ToString() + " " + fila.Row.ItemArray[2].ToString();
                     await DialogHost.Show(df, "RootDialog");
                     // The report is reloaded only when the detail dialog reports a change.
                     if (df.cambios) { generar(); }
