@@ -57,6 +57,12 @@ namespace SYNORIO.Informes
         /// </summary>
         private void Cargar_AbonosFin(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null || e.Result == null || !((Lectura)e.Result).Estado)
+            {
+                carga.Visibility = Visibility.Hidden;
+                bases.error("Abono");
+                return;
+            }
             Lectura info = (Lectura)e.Result;
             string nit = "";
             string nombre = "";
@@ -86,6 +92,7 @@ namespace SYNORIO.Informes
             // is cleared only below. With saldo 100 and abono 30, saldonuevo is 70.
             double abono = double.Parse(txtmonto.Text);
             double saldonuevo = saldo - abono;
+            saldo = saldonuevo;
             anios.Add(abono.ToString());
             anios.Add(saldonuevo.ToString());
             anios.Add(txtdetalle.Text);
