@@ -187,6 +187,10 @@ namespace SYNORIO.Informes.PProducto
         }
         private void btgenerar_Click(object sender, RoutedEventArgs e)
         {
+            if (CargarInforme.IsBusy)
+            {
+                return;
+            }
             // Clearing first means an export run while the request is pending writes an empty
             // table.
             productos.Clear();
@@ -227,8 +231,8 @@ namespace SYNORIO.Informes.PProducto
                     metodos = metodos + "&idmarca=" + item.Tag.ToString();
                 }
             }
-            // RunWorkerAsync throws if a previous request is still running, so pressing Generar
-            // twice quickly fails.
+            // RunWorkerAsync throws if a previous request is still running, so a press while
+            // busy is ignored above.
             CargarInforme.RunWorkerAsync(metodos);
         }
     }
