@@ -89,6 +89,10 @@ namespace SYNORIO.Informes.PProducto
         }
         private void btgenerar_Click(object sender, RoutedEventArgs e)
         {
+            if (CargarInforme.IsBusy)
+            {
+                return;
+            }
             productos.Clear();
             // Binding the same list that was just cleared shows an empty grid until results
             // arrive.
@@ -105,7 +109,7 @@ namespace SYNORIO.Informes.PProducto
                     metodos = metodos + "&idcategoria=" + item.Tag.ToString();
                 }
             }
-            // Throws if the previous request has not finished yet.
+            // Only reached when no previous request is still running.
             CargarInforme.RunWorkerAsync(metodos);
         }
 
