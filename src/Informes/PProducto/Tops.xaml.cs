@@ -155,6 +155,11 @@ namespace SYNORIO.Informes.PProducto
         }
         private void btgenerar_Click(object sender, RoutedEventArgs e)
         {
+            if (CargarInforme.IsBusy)
+            {
+                return;
+            }
+
             // List<T> raises no change notices, so the grid is detached explicitly. An export
             // before the new result arrives has no rows.
             productos.Clear();
