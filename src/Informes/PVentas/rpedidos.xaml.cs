@@ -128,6 +128,8 @@ namespace SYNORIO.Informes.PVentas
             // load is ignored instead.
             if (this.CargarInforme.IsBusy)
                 return;
+            if ((this.rddiario.IsChecked.GetValueOrDefault() || this.rdmes.IsChecked.GetValueOrDefault()) && !this.dpfecha.SelectedDate.HasValue)
+                return;
             // The grid is bound to this same list, so the source is detached before it is emptied.
             // Export then sees no rows until the new response arrives.
             this.productos.Clear();
@@ -201,7 +203,7 @@ namespace SYNORIO.Informes.PVentas
                     extras.Add("Informe del mes de " + this.bases.mes(this.dpfecha.SelectedDate.Value.Month));
                 if (this.rdper.IsChecked.GetValueOrDefault())
                     extras.Add("Informe del " + this.lbrango.Tag?.ToString());
-                extras.Add("Pedidos del Usuario " + this.cmbusuario.SelectedItem.ToString());
+                extras.Add("Pedidos del Usuario " + ((ComboBoxItem)this.cmbusuario.SelectedItem).Content?.ToString());
                 DataTable datos = new DataTable();
                 datos.Columns.Add("Idpedido");
                 datos.Columns.Add("Fecha");
