@@ -16,6 +16,7 @@ namespace SYNORIO.Informes
         Utilidades.Conexion bases = new Utilidades.Conexion();
         System.ComponentModel.BackgroundWorker CargarInforme = new System.ComponentModel.BackgroundWorker();
         System.Data.DataTable grd1 = new DataTable();
+        string pendiente = null;
         public Stock()
         {
             InitializeComponent();
@@ -39,6 +40,13 @@ namespace SYNORIO.Informes
         }
         private void Cargar_InformeFin(Object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            if (pendiente != null)
+            {
+                string siguiente = pendiente;
+                pendiente = null;
+                CargarInforme.RunWorkerAsync(siguiente);
+                return;
+            }
             try
             {
                 Entidades.Lectura r = (Entidades.Lectura)e.Result;
@@ -99,8 +107,12 @@ namespace SYNORIO.Informes
                         grd1.Rows.Add(new object[] { id, nombre, stock.ToString(), stockmin.ToString(), diferencia.ToString() });
                     }
                 }
+                else if (!r.Estado)
+                {
+                    bases.mensaje(2, "No se pudo cargar el informe");
+                }
             }
-            catch (Exception e2) { }
+            catch (Exception e2) { bases.mensaje(2, "No se pudo cargar el informe"); }
             carga.Visibility = Visibility.Collapsed;
         }
 
@@ -139,10 +151,17 @@ namespace SYNORIO.Informes
                         tienda = cmb.Tag.ToString();
                     }
                     carga.Visibility = Visibility.Visible;
-                    // RunWorkerAsync throws if the worker is still busy, so a second click before
-                    // the load finishes is dropped by the empty catch and the grid has already
-                    // been cleared.
-                    CargarInforme.RunWorkerAsync("informes/stockbajo.php?idtienda=" + tienda+"&categoria="+Var.categoria+"&marca="+Var.marca);
+                    // A request made while the worker is still busy is kept and started when the
+                    // current load finishes; that load's rows are then discarded.
+                    string consulta = "informes/stockbajo.php?idtienda=" + tienda+"&categoria="+Var.categoria+"&marca="+Var.marca;
+                    if (CargarInforme.IsBusy)
+                    {
+                        pendiente = consulta;
+                    }
+                    else
+                    {
+                        CargarInforme.RunWorkerAsync(consulta);
+                    }
             }
             else
             {
