@@ -15,6 +15,7 @@ namespace SYNORIO.Informes
         Utilidades.Conexion bases = new Utilidades.Conexion();
         BackgroundWorker CargarInforme = new BackgroundWorker();
         System.Data.DataTable grd1 = new System.Data.DataTable();
+        string pendiente = null;
         public Vencimientos()
         {
             InitializeComponent();
@@ -40,10 +41,18 @@ namespace SYNORIO.Informes
         }
         private void Cargar_InformeFin(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (pendiente != null)
+            {
+                string siguiente = pendiente;
+                pendiente = null;
+                CargarInforme.RunWorkerAsync(siguiente);
+                return;
+            }
             try
             {
-                // Reading e.Result rethrows any exception from the worker. The empty catch then
-                // skips filling the grid, but the progress bar is still hidden below.
+                // Reading e.Result rethrows any exception from the worker. The catch then skips
+                // filling the rest of the grid and shows a message; the progress bar is still
+                // hidden below.
                 Entidades.Lectura respuesta = (Entidades.Lectura)e.Result;
                 if (respuesta.Datos != null)
                 {
@@ -84,10 +93,14 @@ namespace SYNORIO.Informes
                         grd1.Rows.Add(new object[] { idp, name, s, f, c, d });
                     }
                 }
+                else if (!respuesta.Estado)
+                {
+                    bases.mensaje(2, "No se pudo cargar el informe");
+                }
             }
             catch (Exception)
             {
-
+                bases.mensaje(2, "No se pudo cargar el informe");
             }
             carga.Visibility = Visibility.Collapsed;
         }
@@ -132,10 +145,21 @@ namespace SYNORIO.Informes
                         {
                             idtienda = tag.Tag.ToString();
                         }
+                        string fecha = mes();
                         carga.Visibility = Visibility.Visible;
                         // The whole query is built here from the store tag, the global category
-                        // and brand filters, and the computed end date.
-                        CargarInforme.RunWorkerAsync("informes/vencimientos.php?idtienda=" + idtienda + "&categoria=" + Var.categoria + "&marca=" + Var.marca + "&fecha=" + mes());
+                        // and brand filters, and the computed end date. A request made while the
+                        // worker is still busy is kept and started when the current load
+                        // finishes; that load's rows are then discarded.
+                        string consulta = "informes/vencimientos.php?idtienda=" + idtienda + "&categoria=" + Var.categoria + "&marca=" + Var.marca + "&fecha=" + fecha;
+                        if (CargarInforme.IsBusy)
+                        {
+                            pendiente = consulta;
+                        }
+                        else
+                        {
+                            CargarInforme.RunWorkerAsync(consulta);
+                        }
                     }
                     else
                     {
@@ -149,7 +173,7 @@ namespace SYNORIO.Informes
             }
             catch (Exception)
             {
-
+                bases.mensaje(2, "Ingresa un numero valido de meses");
             }
         }
         private string mes()
@@ -158,7 +182,7 @@ namespace SYNORIO.Informes
             int mes = DateTime.Now.Month;
             int yeari = DateTime.Now.Year;
             // Throws on empty or non-numeric text; the caller only checks for empty text, and its
-            // catch absorbs the exception before the worker starts.
+            // catch reports the exception before the worker starts.
             int anticipar = int.Parse(txtanticipacion.Text);
             // The target month counts from the current month. For example, November (11) plus 3
             // gives 14.
