@@ -370,15 +370,15 @@ namespace SYNORIO.Informes
         {
             try
             {
-                // The grid row's position is used to read the id, date and time from grd1. A blank
+                // The selected grid item is used to read the id, date and time from grd1. A blank
                 // id opens nothing.
-                String idfa = grd1.Rows[grid1.SelectedIndex].ItemArray[0].ToString();
+                String idfa = ((DataRowView)grid1.SelectedItem).Row.ItemArray[0].ToString();
                 Console.WriteLine("genera " + idfa);
                 if (!idfa.Equals(""))
                 {
                     DetalleFactura df = new DetalleFactura();
                     df.idfactura = idfa;
-                    df.fecha = grd1.Rows[grid1.SelectedIndex].ItemArray[1].ToString() + " " + grd1.Rows[grid1.SelectedIndex].ItemArray[2].ToString();
+                    df.fecha = ((DataRowView)grid1.SelectedItem).Row.ItemArray[1].ToString() + " " + ((DataRowView)grid1.SelectedItem).Row.ItemArray[2].ToString();
                     await MaterialDesignThemes.Wpf.DialogHost.Show(df, "RootDialog");
                     // The report is regenerated only when the detail dialog reports changes. This
                     // uses the current filters, not the ones from the original run.
