@@ -410,9 +410,10 @@ namespace SYNORIO.Informes
         {
             try
             {
-                // The clicked row is looked up by the grid's SelectedIndex in grd1.Rows, so it
-                // depends on the view keeping the table's row order.
-                string idfa = (grd1.Rows[grid1.SelectedIndex].ItemArray[0]).ToString();
+                // The clicked row is taken from the grid's selected item, so it follows the
+                // view's current order.
+                DataRowView fila = (DataRowView)grid1.SelectedItem;
+                string idfa = (fila.Row.ItemArray[0]).ToString();
 
                 Console.WriteLine("genera " + idfa);
 
@@ -421,7 +422,7 @@ namespace SYNORIO.Informes
                     DetalleFactura detalleFactura = new DetalleFactura();
                     detalleFactura.idfactura = idfa;
                     // The detail dialog gets the date and time joined by a space.
-                    detalleFactura.fecha = (grd1.Rows[grid1.SelectedIndex].ItemArray[1]).ToString() + " " + (grd1.Rows[grid1.SelectedIndex].ItemArray[2]).ToString();
+                    detalleFactura.fecha = (fila.Row.ItemArray[1]).ToString() + " " + (fila.Row.ItemArray[2]).ToString();
 
                     await DialogHost.Show(detalleFactura, "RootDialog");
                     Console.WriteLine("entro");
