@@ -98,7 +98,10 @@ namespace SYNORIO.Inventario
 
                 }
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                bases.mensajelibre(2, "No se pudo cargar el informe completo", "Lannolio");
+            }
 
             // This sits outside the try so the progress bar is hidden even when reading the data
             // fails.
@@ -149,7 +152,7 @@ namespace SYNORIO.Inventario
                         int cantidad2 = 0;
 
                         // Quantities are kept as the server's text. If either one is not a whole
-                        // number, this throws, the outer catch swallows it, and no export dialog
+                        // number, this throws, the outer catch reports it, and no export dialog
                         // opens.
                         cantidad1 = int.Parse(grd1.Rows[i][2].ToString());
                         cantidad2 = int.Parse(grd1.Rows[i][3].ToString());
@@ -209,7 +212,10 @@ namespace SYNORIO.Inventario
 
 
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                bases.mensajelibre(2, "No se pudo exportar el informe", "Lannolio");
+            }
         }
 
         private int comprobar()
@@ -245,6 +251,12 @@ namespace SYNORIO.Inventario
             {
                 if (comprobar() == 0)
                 {
+                    if (CargarInforme.IsBusy)
+                    {
+                        bases.mensajelibre(2, "Espera a que termine la carga actual", "Lannolio");
+                        return;
+                    }
+
                     // Old rows are cleared before the new load starts, so a new report never
                     // appends to the previous one.
                     grd1.Rows.Clear();
@@ -257,8 +269,7 @@ namespace SYNORIO.Inventario
 
                     carga.Visibility = Visibility.Visible;
                     // The worker is started with a relative path that bases.read is given as text.
-                    // Starting it again while a load is still running throws, and the catch below
-                    // swallows that.
+                    // It is not started again while a load is still running.
                     CargarInforme.RunWorkerAsync("inventario/inventariosfecha.php?fecha=" + fechaentrega.ToString("yyyy-MM-dd"));
 
                 }
