@@ -262,6 +262,10 @@ namespace SYNORIO.Inventario
         }
         private void btpagar_Click(object sender, RoutedEventArgs e)
         {
+            if (Actualizar.IsBusy)
+            {
+                return;
+            }
             // The permission entries are used by position: 0 is product editing, 1 is
             // presentations and 2 is stock adjustment.
             if (Var.permisosinventario[0].Estado == 0)
@@ -290,10 +294,9 @@ namespace SYNORIO.Inventario
                 for (int i = 0; i < lista.Children.Count; i++)
                 {
                     Presentaciones pres = (Presentaciones)lista.Children[i];
-                    // A presentation whose price box is empty or not a number throws here, and
-                    // nothing in this method catches it.
-                    double precio = double.Parse(pres.txtprecio.Text);
-                    if (precio < compra)
+                    // A presentation whose price box is empty or not a number is skipped here;
+                    // the presentation save refuses it.
+                    if (double.TryParse(pres.txtprecio.Text, out double precio) && precio < compra)
                     {
                         flag = false;
                     }
@@ -363,7 +366,7 @@ namespace SYNORIO.Inventario
                 // When no expiry date is set, the fixed date 1999-01-01 is sent. On load, any date
                 // before the year 2000 is read back as "no expiry".
                 pvencimiento = "1999-01-01";
-                if (chfecha.IsChecked ?? false)
+                if ((chfecha.IsChecked ?? false) && dpfecha.SelectedDate.HasValue)
                 {
                     // The month and day are not zero-padded. For example, 5 March 2024 is sent as
                     // "2024-3-5".
@@ -378,8 +381,8 @@ namespace SYNORIO.Inventario
                 }
                 #endregion
 
-                // The fields are appended to a list that is never cleared in this class, so a
-                // second save sends the earlier fields again as well.
+                // The list is cleared first, so each save sends only its own fields.
+                parametrosproducto.Clear();
                 parametrosproducto.Add(new List<string> { "idproducto", producto.Idproducto });
                 parametrosproducto.Add(new List<string> { "idinventario", producto.Idinventario });
                 parametrosproducto.Add(new List<string> { "codigo", txtbarra.Text });
@@ -400,8 +403,13 @@ namespace SYNORIO.Inventario
                 {
                     parametrosproducto.Add(new List<string> { "use_proveedor", "1" });
                     // When supplier use is on, a supplier must be selected. A null selection
-                    // throws here.
+                    // stops the save with a message.
                     ComboBoxItem pmraprov = (ComboBoxItem)cmbproveedor.SelectedItem;
+                    if (pmraprov == null)
+                    {
+                        alerta(2, "Selecciona un proveedor");
+                        return;
+                    }
                     parametrosproducto.Add(new List<string> { "idproveedor", pmraprov.Tag.ToString() });
                 }
                 parametrosproducto.Add(new List<string> { "referencias", referencias.Text });
@@ -414,9 +422,9 @@ namespace SYNORIO.Inventario
                 // These local fields are set before validation and before the server replies. If
                 // the request then fails, they stay changed.
                 producto.Stock = 0;
-                producto.Stock = int.Parse(txtstock.Text);
-                producto.StockMinimo = int.Parse(txtstockmin.Text);
-                producto.Compra = double.Parse(txtcompra.Text);
+                if (int.TryParse(txtstock.Text, out int pstock)) producto.Stock = pstock;
+                if (int.TryParse(txtstockmin.Text, out int pminimo)) producto.StockMinimo = pminimo;
+                if (double.TryParse(txtcompra.Text, out double pcompra)) producto.Compra = pcompra;
                 try
                 {
                     producto.Vencimiento = DateTime.Parse(dpfecha.Text);
@@ -497,7 +505,7 @@ namespace SYNORIO.Inventario
         /// <summary>
         /// Saves every presentation row in one request. All prices are checked against the purchase
         /// price, every text field must be filled, and there must be exactly one default. Any
-        /// exception is swallowed without a message.
+        /// exception ends the save with an error message.
         /// </summary>
         private void btguardarpres_Click(object sender, RoutedEventArgs e)
         {
@@ -628,19 +636,20 @@ namespace SYNORIO.Inventario
             }
             catch (Exception)
             {
-
+                alerta(2, "Ha ocurrido un error, intenta de nuevo");
             }
         }
 
         /// <summary>
         /// Wraps a value in double quotes and puts a backslash before each double quote inside it,
-        /// so the text can sit as a JSON string. For example, 12"x4 becomes "12\"x4". Only quotes
-        /// are escaped; backslashes and control characters pass through unchanged.
+        /// so the text can sit as a JSON string. For example, 12"x4 becomes "12\"x4". Backslashes,
+        /// carriage returns, line feeds and tabs are escaped too; no other character is.
         /// </summary>
         private string p(string val)
         {
             char quote = '\"';
             string result = "";
+            val = val.Replace(@"\", @"\\").Replace("\r", @"\r").Replace("\n", @"\n").Replace("\t", @"\t");
             if (val.Contains(quote+""))
             {
                 String reemplazo = quote + "";
@@ -835,6 +844,10 @@ namespace SYNORIO.Inventario
 
         private void btajustar_Click(object sender, RoutedEventArgs e)
         {
+            if (ActualizarStock.IsBusy)
+            {
+                return;
+            }
             if (Var.permisosinventario[2].Estado == 0)
             {
                 alerta(2, "No tienes permisos para ajustar stock");
@@ -843,9 +856,10 @@ namespace SYNORIO.Inventario
             cargaajuste.Visibility = Visibility.Visible;
             List<List<String>> info = new List<List<String>>();
 
-            // These fields go into the same list that the presentation save uses, and it is not
+            // These fields go into the same list that the presentation save uses, so it is
             // cleared first. The request is built from everything the list holds at the moment it
             // is sent.
+            parametrospres.Clear();
             parametrospres.Add(new List<string> { "idinventario", producto.Idinventario.ToString() });
             // The stock values as they were before the edit are sent together with the new ones,
             // so both sides of the adjustment travel in one request.
