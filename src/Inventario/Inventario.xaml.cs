@@ -23,6 +23,8 @@ namespace SYNORIO.Inventario
         private int tipobusqueda = 0;
         private string idtienda = "";
         private bool cargado = false;
+        private int tipopendiente = 0;
+        private string cadenapendiente = null;
 
         public Inventario()
         {
@@ -80,6 +82,14 @@ namespace SYNORIO.Inventario
         {
             try
             {
+                if (cadenapendiente != null)
+                {
+                    int t = tipopendiente;
+                    string c = cadenapendiente;
+                    cadenapendiente = null;
+                    buscar(t, c);
+                    return;
+                }
                 llenarbusqueda((Entidades.Lectura)e.Result);
                 cargalista.Visibility = Visibility.Hidden;
             }
@@ -310,9 +320,9 @@ namespace SYNORIO.Inventario
                 // placeholder expiry dates out of the report.
                 String resultado = p.Vencimiento.Year < 2000 ? "" : p.Vencimiento.ToString("dd/MM/yyyy");
                 // The argument order must match the column order above. Idproducto lands under
-                // "Id", Codigo under "Correlativo", Codigobarra under "Codigo", and Stock1 under
+                // "Id", Codigobarra under "Correlativo", Codigo under "Codigo", and Stock1 under
                 // "Stock".
-                datos.Rows.Add(p.Idproducto,p.Codigo, p.Codigobarra, p.Categoria, p.Producto,p.Marca, p.Stock1, p.Stock2, p.Preciopre,p.StockMinimo, p.Compra,resultado, p.Peso);
+                datos.Rows.Add(p.Idproducto,p.Codigobarra, p.Codigo, p.Categoria, p.Producto,p.Marca, p.Stock1, p.Stock2, p.Preciopre,p.StockMinimo, p.Compra,resultado, p.Peso);
             }
 
             // These header names and widths describe the same columns, in the same order, as the
@@ -357,12 +367,18 @@ namespace SYNORIO.Inventario
 
         /// <summary>
         /// Sets the kind and clears the results before starting the worker. If a search is already
-        /// running, RunWorkerAsync throws and the exception is swallowed here.
+        /// running, this one is kept and started when the running one finishes.
         /// </summary>
         private void buscar(int t, string cadena)
         {
             try
             {
+                if (CargarBusqueda.IsBusy)
+                {
+                    tipopendiente = t;
+                    cadenapendiente = cadena;
+                    return;
+                }
                 tipobusqueda = t;
                 Var.inventario.Clear();
                 Var.obsinventario.Clear();
