@@ -60,10 +60,10 @@ namespace SYNORIO.Notas
         {
             try
             {
-                // The row index maps straight into de because rows are added in the same order as
-                // the list. A double-click with no selection gives -1, which throws and is
+                // The underlying table row index maps straight into de because rows are added in the
+                // same order as the list. A double-click with no selection throws and is
                 // swallowed.
-                facturasel = de[grid1.SelectedIndex];
+                facturasel = de[grd1.Rows.IndexOf(((DataRowView)grid1.SelectedItem).Row)];
                 DialogHost.CloseDialogCommand.Execute("RootDialog", btcerrar);
             }
             catch (Exception)
@@ -105,8 +105,10 @@ namespace SYNORIO.Notas
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                cargalista.Visibility = Visibility.Hidden;
+                MessageBox.Show(e.Error != null ? e.Error.Message : ex.Message);
             }
         }
 
