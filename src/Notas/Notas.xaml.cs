@@ -104,6 +104,20 @@ namespace SYNORIO.Notas
         }
         private void pagar()
         {
+            if (Certificar.IsBusy)
+            {
+                return;
+            }
+            if (factura == null || factura.IdFactura == 0)
+            {
+                bases.mensaje(2, "Seleccione una factura");
+                return;
+            }
+            if (tipo == 0)
+            {
+                bases.mensaje(2, "Seleccione el tipo de nota");
+                return;
+            }
             // Each inner list is a name/value pair. bases.escribir receives them in the order they
             // are added below.
             List<List<string>> enviar = new List<List<string>>();
@@ -172,7 +186,7 @@ namespace SYNORIO.Notas
             enviar.Add(Var11);
             enviar.Add(Var9);
             cargalista.Visibility = Visibility.Visible;
-            // BackgroundWorker throws if this runs while a previous certification is still busy.
+            // Not reached while a previous certification is still busy.
             Certificar.RunWorkerAsync(enviar);
         }
         BackgroundWorker Certificar = new BackgroundWorker();
@@ -185,7 +199,7 @@ namespace SYNORIO.Notas
         {
             try
             {
-                // If the worker threw, reading e.Result throws too, and the catch below swallows
+                // If the worker threw, reading e.Result throws too, and the catch below reports
                 // it.
                 Reader resultado = (Reader)e.Result;
                 if (resultado.Estado)
@@ -208,9 +222,16 @@ namespace SYNORIO.Notas
                     }
 
                 }
+                else
+                {
+                    cargalista.Visibility = Visibility.Collapsed;
+                    bases.error("Root");
+                }
             }
             catch (Exception)
             {
+                cargalista.Visibility = Visibility.Collapsed;
+                bases.error("Root");
             }
         }
 
@@ -241,12 +262,14 @@ namespace SYNORIO.Notas
         
         /// <summary>
         /// This wraps val in double quotes and escapes any embedded quote. For example, ab"c
-        /// becomes "ab\"c". No other character is escaped.
+        /// becomes "ab\"c". Backslashes, carriage returns, line feeds and tabs are escaped too;
+        /// no other character is.
         /// </summary>
         string p(string val)
         {
             char comilla = '\u0022';
             string retorno = "";
+            val = val.Replace(@"\", @"\\").Replace("\r", @"\r").Replace("\n", @"\n").Replace("\t", @"\t");
             if(val.Contains(comilla))
             {
                 val = val.Replace(comilla +"", @"\" + comilla);
