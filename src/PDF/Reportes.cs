@@ -139,6 +139,7 @@ namespace SYNORIO.PDF
             }
 
             y += altoFilaMaxT;
+            float yInicio = y;
             while (this.filaActual < this.elementos.Rows.Count)
             {
                 float altoFilaMax = 0;
@@ -152,10 +153,10 @@ namespace SYNORIO.PDF
                     altoFilaMax = Math.Max(altoFilaMax, dimenciones1o.Height + 2 * padding);
                 }
 
-                // A row that does not fit is left for the next page. filaActual is not moved
+                // A row that does not fit, unless it is the first on the page, is left for the next page. filaActual is not moved
                 // forward, so the next page starts again at this same row, under new column
                 // titles.
-                if (y + altoFilaMax > e.MarginBounds.Bottom-40)
+                if (y + altoFilaMax > e.MarginBounds.Bottom-40 && y > yInicio)
                 {
                     e.HasMorePages = true;
                     pagina++;
