@@ -96,12 +96,21 @@ namespace SYNORIO.Pedidos
 
         private void btaceptar_Click(object sender, RoutedEventArgs e)
         {
+            if (CargarCodigo.IsBusy)
+            {
+                return;
+            }
             if (!txtcantidad.Text.Trim().Equals(""))
             {
-                // PreviewTextInput filters typing but not pasting, so Parse can still throw on
-                // text like "1a" or on an empty discount.
-                int cantidad = int.Parse(txtcantidad .Text) ;
-                double descuen = double.Parse(txtdescuento.Text);
+                // PreviewTextInput filters typing but not pasting, so text like "1a" or an empty
+                // discount is rejected here.
+                int cantidad;
+                double descuen;
+                if (!int.TryParse(txtcantidad .Text, out cantidad) || !double.TryParse(txtdescuento.Text, out descuen))
+                {
+                    bases.mensajelibre(2, "Ingrese una cantidad y un descuento válidos", "Deta");
+                    return;
+                }
                 producto.SubCantidad1 = cantidad;
                 this.cantidad = cantidad;
                 // SelectedIndex is -1 when nothing matched, which makes this indexer throw.
