@@ -63,8 +63,9 @@ namespace SYNORIO.Tablero
                 {
                     Method = Method.Get
                 };
-                // v starts true and becomes false when the status is not OK or a section parses to
-                // null. The completion handler shows the error message only when v is false.
+                // v starts true and becomes false when the status is not OK or a section is
+                // missing, fails to parse or parses to null. The completion handler shows the
+                // error message only when v is false.
                 bool v = true;
                 var response = client.Execute(request);
                 if (response.StatusCode == HttpStatusCode.OK)
@@ -111,6 +112,7 @@ namespace SYNORIO.Tablero
                     }
                     catch (Exception)
                     {
+                        v = false;
 
                       
                     }
@@ -140,6 +142,7 @@ namespace SYNORIO.Tablero
                     {
 
 
+                        v = false;
                     }
                     //clientes frec
                     try
@@ -170,6 +173,7 @@ namespace SYNORIO.Tablero
                     {
 
 
+                        v = false;
                     }
                     try
                     {
@@ -198,6 +202,7 @@ namespace SYNORIO.Tablero
                     {
 
 
+                        v = false;
                     }
                     try
                     {
@@ -226,12 +231,13 @@ namespace SYNORIO.Tablero
                     {
 
 
+                        v = false;
                     }
                     try
                     {
-                        // The shared lists are cleared before each section is read, so a section
+                        // New lists are built before each section is read, so a section
                         // that fails midway leaves only the rows added before the failure.
-                        facturas.Clear();
+                        facturas = new List<Tableros>();
                         facts = (JArray)JsonConvert.DeserializeObject("[" + cadenas[6]);
                         if (facts != null)
                         {
@@ -273,6 +279,7 @@ namespace SYNORIO.Tablero
                     catch (Exception)
                     {
                       
+                        v = false;
                     }
                     //secciones
                     try
@@ -301,12 +308,13 @@ namespace SYNORIO.Tablero
                     catch (Exception y)
                     {
                         Console.WriteLine(y.Message);
+                        v = false;
                     }
                     //ventas por fecha
                     try
                     {
-                        totales.Clear();
-                        fechas.Clear();
+                        totales = new ChartValues<double>();
+                        fechas = new List<string>();
                         facts = (JArray)JsonConvert.DeserializeObject("[" + cadenas[8]);
                         if (facts != null)
                         {
@@ -328,12 +336,13 @@ namespace SYNORIO.Tablero
                     catch (Exception ti)
                     {
                         Console.WriteLine(ti.Message);
+                        v = false;
                     }
                     //productos mas vendidos
                     try
                     {
-                        cantidades.Clear();
-                        productos.Clear();
+                        cantidades = new ChartValues<double>();
+                        productos = new List<string>();
                         facts = (JArray)JsonConvert.DeserializeObject("[" + cadenas[9]);
                         if (facts != null)
                         {
@@ -353,6 +362,7 @@ namespace SYNORIO.Tablero
                     {
 
 
+                        v = false;
                     }
                 }
                 else
@@ -497,14 +507,14 @@ namespace SYNORIO.Tablero
                     lbdevoluciones.Text = devoluciones.ToString();
                     //detalle factura
                     grdventas.ItemsSource = null;
-                    // The same List instance is reused on every run. Setting ItemsSource to null
+                    // A new List instance is built on every run. Setting ItemsSource to null
                     // first makes the grid rebuild its rows.
                     grdventas.ItemsSource = facturas;
 
                     //grafico lineal----------totales----
                     titulos.Labels=fechas;
-                    // linea and the bar chart are bound to the same ChartValues objects that the
-                    // worker clears and refills. Because of this, the charts should only be
+                    // linea and the bar chart are bound to the ChartValues objects that the
+                    // worker builds on each run. Because of this, the charts should only be
                     // updated after the worker has completed.
                     linea.Values = totales;
                     this.DataContext = this;
