@@ -115,6 +115,7 @@ namespace SYNORIO.Usuarios
         }
         private void btusuario_Click(object sender, RoutedEventArgs e)
         {
+            if (Actualizar.IsBusy || Cargar.IsBusy) return;
             List<List<string>> da = new List<List<string>>();
             if (update)
             {
@@ -521,9 +522,9 @@ namespace SYNORIO.Usuarios
         /// <summary>
         /// Runs on the UI thread after the permission load. Each row from the server is sorted into
         /// its module list by "modulo". The toggles are then set by position, so rows must arrive
-        /// complete and in idpermiso order within each module. If a list is shorter than its toggle
-        /// group, the index error jumps to the outer catch, and every later toggle keeps its
-        /// default unchecked state.
+        /// complete and in idpermiso order within each module. If the load fails, or a list is
+        /// shorter than its toggle group, saving is disabled and a message is shown, so the
+        /// unchecked toggles are never sent.
         /// </summary>
         private void Cargar_CargarFin(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -689,8 +690,17 @@ namespace SYNORIO.Usuarios
                         bt414.IsChecked = true;
                     }
                 }
+                else
+                {
+                    btusuario.IsEnabled = false;
+                    MessageBox.Show("No se pudieron cargar los permisos del usuario.");
+                }
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                btusuario.IsEnabled = false;
+                MessageBox.Show("No se pudieron cargar los permisos del usuario.");
+            }
             // This is outside the try, so the progress bar is hidden even if permission loading
             // failed part way.
             cargalista.Visibility = Visibility.Hidden;
