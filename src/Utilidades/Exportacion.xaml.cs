@@ -77,6 +77,12 @@ namespace SYNORIO.Utilidades
 
         private void Cargar_ExcelFin(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                cargalista.Visibility = Visibility.Hidden;
+                MessageBox.Show(e.Error.Message);
+                return;
+            }
             mostrar(1);
         }
         private void Cargar_PDFProceso(object sender, DoWorkEventArgs e)
@@ -99,6 +105,12 @@ namespace SYNORIO.Utilidades
 
         private void Cargar_PDFFin(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                cargalista.Visibility = Visibility.Hidden;
+                MessageBox.Show(e.Error.Message);
+                return;
+            }
             mostrar(2);
         }
 
@@ -201,6 +213,10 @@ namespace SYNORIO.Utilidades
         {
             // All state is reset first so a print run does not leave a printer name behind for a
             // later PDF export.
+            if (ExportarExcel.IsBusy || ExportarPDF.IsBusy)
+            {
+                return;
+            }
             columnassel.Clear();
             indices.Clear();
             impresora = "";
@@ -251,7 +267,7 @@ namespace SYNORIO.Utilidades
             {
                 cargalista.Visibility = Visibility.Visible;
                 // RunWorkerAsync throws if the same worker is still busy, so a second click during
-                // an export fails.
+                // an export is ignored at the start of this handler.
                 ExportarPDF.RunWorkerAsync();
             }
 
