@@ -81,7 +81,7 @@ namespace SYNORIO.Utilidades
             }
             catch (Exception er)
             {
-
+                MessageBox.Show(er.Message);
             }
 
         }
