@@ -268,7 +268,9 @@ namespace SYNORIO.Utilidades
             }
             catch (Exception)
             {
-
+                snack.Content = "Error de Conexion";
+                SnackbarOne.IsActive = true;
+                carga.Visibility = Visibility.Hidden;
             }
         }
         private bool update(string v)
