@@ -23,8 +23,8 @@ namespace SYNORIO.Ventas
         {
             try
             {
-              // Every exception in this handler is swallowed by the empty catch, so a missing JSON
-              // field or a non-numeric idcredito ends it with no message to the user.
+              // Every exception in this handler is reported to the user by the catch, such as a
+              // missing JSON field or a non-numeric idcredito.
               Console.WriteLine("Documento 5 "+documento);
                 var valores = (Lectura) e.Result;
                 if (valores.Datos != null)
@@ -48,7 +48,7 @@ namespace SYNORIO.Ventas
                         DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     formatoc.certificacion.idabono = idabono;
                     // int.Parse throws when idcredito is empty or not numeric, which the catch
-                    // below turns into a silent exit.
+                    // below reports as an error.
                     formatoc.certificacion.idcredito = int.Parse(idcredito);
                     formatoc.detalle = "Primer Abono al Credito";
                     // The service reports success as the string "true", so the comparison is on
@@ -132,9 +132,10 @@ namespace SYNORIO.Ventas
                     bases.error("Root");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                cargalista.Visibility = Visibility.Collapsed;
+                bases.mensaje(2, ex.Message);
             }
         }
     }
