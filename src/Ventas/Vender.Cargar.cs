@@ -25,7 +25,7 @@ namespace SYNORIO.Ventas
         private void Cargar_CotizacionFin(object sender, RunWorkerCompletedEventArgs e)
         {
             // Any exception, including a bad cast of the result or a missing or non-numeric field,
-            // is swallowed here, and rows after the failing one are not added.
+            // is shown to the user here, and rows after the failing one are not added.
             try
             {
                 Lectura re = ((Lectura)e.Result);
@@ -89,7 +89,7 @@ namespace SYNORIO.Ventas
                 
 
             }
-            catch (Exception) { }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
 
             // Runs after the try block whether or not loading succeeded, so the loading indicator
             // is hidden and totals are recalculated even when a row fails to parse.
