@@ -91,7 +91,7 @@ namespace SYNORIO.Ventas
                     // Totals are recalculated even when the row was refused, so the display always
                     // reflects the current list.
                     calcular();
-                    if (cargaguardados)
+                    if (cargaguardados && lista.Children.Contains(user))
                     {
                         // Rows are persisted only once cargaguardados is true, so products
                         // replayed from a resumed sale are not written back to the local database
