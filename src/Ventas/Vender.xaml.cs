@@ -524,13 +524,19 @@ namespace SYNORIO.Ventas
             e.Result = lectura;
         }
         /// <summary>
-        /// Nothing happens, and no message is shown, when the server returns no data. Otherwise the
+        /// The loading indicator is hidden and a message is shown when the server returns no data. Otherwise the
         /// first returned record supplies the quote number, and then PDF generation starts with
         /// argument 0.
         /// </summary>
         private void Guardar_CotiFin(object sender, RunWorkerCompletedEventArgs e)
         {
             Entidades.Lectura lectura = (Entidades.Lectura)e.Result;
+            if (lectura == null || lectura.Datos == null || !lectura.Datos.Any())
+            {
+                cargalista.Visibility = Visibility.Collapsed;
+                bases.mensaje(2, "No se pudo guardar la cotización");
+                return;
+            }
             if (lectura.Datos != null)
             {
                 dynamic datos = JsonConvert.DeserializeObject(lectura.Datos[0].ToString());
