@@ -63,7 +63,7 @@ namespace SYNORIO.Ventas
                         // RunWorkerAsync throws if the previous search is still running; the empty
                         // catch below swallows that, so pressing Enter again during a search is
                         // ignored rather than queued.
-                        CargarBusqueda.RunWorkerAsync(prefijo + "busqueda.php?categoria=" + Var.categoria.ToString() + "&cadena=" + txtbusqueda.Text + "&marca=" + Var.marca.ToString() + "&idtienda=" + Var.idtienda + "&idcategoria=" + idcategoria);
+                        CargarBusqueda.RunWorkerAsync(prefijo + "busqueda.php?categoria=" + Var.categoria.ToString() + "&cadena=" + Uri.EscapeDataString(txtbusqueda.Text) + "&marca=" + Var.marca.ToString() + "&idtienda=" + Var.idtienda + "&idcategoria=" + idcategoria);
                     }
                     else
                     {
