@@ -105,6 +105,10 @@ namespace SYNORIO.Informes
 
         private void imprimir()
         {
+            if (CargarPDF.IsBusy)
+            {
+                return;
+            }
             termica = 0;
             impdes = 0;
             impresora = cmbimpresoraventas.Text;
@@ -589,7 +593,11 @@ namespace SYNORIO.Informes
             // This runs right after the second print is queued, so the loading indicator hides and
             // the success message shows while that second print may still be running.
             cargalista.Visibility = Visibility.Hidden;
-            if (!cer)
+            if (e.Error != null)
+            {
+                bases.mensajelibre(2, e.Error.Message, "Deta");
+            }
+            else if (!cer)
             {
                 bases.mensajelibre(1, "Reimpresion Existosa", "Deta");
             }

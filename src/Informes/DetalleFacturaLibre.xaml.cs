@@ -94,8 +94,15 @@ namespace SYNORIO.Informes
         }
         private void ReenviarFin(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The success message is shown no matter what the read returned.
-            bases.mensajelibre(1, "Documento Enviado","Detalibre");
+            // Reports the document as sent only when the read finished with a true Estado.
+            if (e.Error != null || e.Result == null || !((Entidades.Lectura)e.Result).Estado)
+            {
+                bases.error("Detalibre");
+            }
+            else
+            {
+                bases.mensajelibre(1, "Documento Enviado","Detalibre");
+            }
             cargalista.Visibility = Visibility.Hidden;
         }
 
@@ -298,6 +305,10 @@ namespace SYNORIO.Informes
 
         private void btreimprimir_Click(object sender, RoutedEventArgs e)
         {
+            if (CargarPDF.IsBusy)
+            {
+                return;
+            }
             try
             {
                 if (estado == 0)
@@ -650,7 +661,14 @@ namespace SYNORIO.Informes
         private void Cargar_PDFFin(object sender, RunWorkerCompletedEventArgs e)
         {
             cargalista.Visibility = Visibility.Collapsed;
-            bases.mensajelibre(1, "Reimpresion Existosa","Detalibre");
+            if (e.Error != null)
+            {
+                bases.mensajelibre(2, e.Error.Message, "Detalibre");
+            }
+            else
+            {
+                bases.mensajelibre(1, "Reimpresion Existosa","Detalibre");
+            }
         }
 
         private async void btfactura_Click(object sender, RoutedEventArgs e)
