@@ -25,6 +25,7 @@ namespace SYNORIO.Informes
         BackgroundWorker CargarInforme = new BackgroundWorker();
         DataTable grd1 = new DataTable();
         String f1 = "", f2 = "";
+        List<List<string>> pendiente = null;
 
         public Ventas()
         {
@@ -59,6 +60,13 @@ namespace SYNORIO.Informes
         //CUANDO SE TERMINA EL INFORME
         private void Cargar_InformeFin(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (pendiente != null)
+            {
+                List<List<string>> siguiente = pendiente;
+                pendiente = null;
+                CargarInforme.RunWorkerAsync(siguiente);
+                return;
+            }
             // RunWorkerCompleted runs on the UI thread, which is why grd1 and the labels can be
             // updated here. Reading e.Result throws if DoWork threw, and that lands in the catch
             // below.
@@ -315,9 +323,16 @@ namespace SYNORIO.Informes
 
 
                     carga.Visibility = Visibility.Visible;
-                    // BackgroundWorker throws if it is still busy. That exception is swallowed
-                    // here, so a second click during a load does nothing.
-                    CargarInforme.RunWorkerAsync(param);
+                    // A request made while the worker is still busy is kept and started when the
+                    // current load finishes; that load's rows are then discarded.
+                    if (CargarInforme.IsBusy)
+                    {
+                        pendiente = param;
+                    }
+                    else
+                    {
+                        CargarInforme.RunWorkerAsync(param);
+                    }
                 }
             }
             catch (Exception ex)

@@ -32,6 +32,7 @@ namespace SYNORIO.Informes
         /// </summary>
         string f1 = "";
         string f2 = "";
+        List<List<string>> pendiente = null;
 
         public SinStock()
         {
@@ -67,6 +68,13 @@ namespace SYNORIO.Informes
         /// </summary>
         private void Cargar_InformeFin(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (pendiente != null)
+            {
+                List<List<string>> siguiente = pendiente;
+                pendiente = null;
+                CargarInforme.RunWorkerAsync(siguiente);
+                return;
+            }
             try
             {
                 Lectura Leer = (Lectura)e.Result;
@@ -287,8 +295,8 @@ namespace SYNORIO.Informes
         }
 
         /// <summary>
-        /// A second click while a load is running makes RunWorkerAsync throw
-        /// InvalidOperationException, which the catch below absorbs, so no second request starts.
+        /// A click while a load is running is kept and started when that load finishes; the
+        /// running load's rows are then discarded.
         /// </summary>
         private void btgenerar_Click(object sender, RoutedEventArgs e)
         {
@@ -348,7 +356,14 @@ namespace SYNORIO.Informes
 
                     carga.Visibility = Visibility.Visible;
 
-                    CargarInforme.RunWorkerAsync(lista);
+                    if (CargarInforme.IsBusy)
+                    {
+                        pendiente = lista;
+                    }
+                    else
+                    {
+                        CargarInforme.RunWorkerAsync(lista);
+                    }
 
                 }
             }
