@@ -191,6 +191,10 @@ namespace SYNORIO.Informes.PProducto
             {
                 return;
             }
+            if (((bool)rddiario.IsChecked || (bool)rdmes.IsChecked) && !dpfecha.SelectedDate.HasValue)
+            {
+                return;
+            }
             // Clearing first means an export run while the request is pending writes an empty
             // table.
             productos.Clear();

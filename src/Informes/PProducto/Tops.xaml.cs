@@ -159,6 +159,10 @@ namespace SYNORIO.Informes.PProducto
             {
                 return;
             }
+            if ((rddiario.IsChecked == true || rdmes.IsChecked == true) && !dpfecha.SelectedDate.HasValue)
+            {
+                return;
+            }
 
             // List<T> raises no change notices, so the grid is detached explicitly. An export
             // before the new result arrives has no rows.
