@@ -19,6 +19,7 @@ namespace SYNORIO.Notas
         string prefijo = "notas/";
         List<N_Facturas> de;
         public N_Facturas facturasel = new N_Facturas();
+        string pendiente = null;
 
         private DataTable grd1 = new DataTable();
         public Buscador_notas()
@@ -45,9 +46,17 @@ namespace SYNORIO.Notas
                     {
                         cargalista.Visibility = Visibility.Visible;
                         grd1.Rows.Clear();
-                        // RunWorkerAsync throws while an earlier search is still running, so a
-                        // second Enter during loading is dropped by the empty catch.
-                        CargarB.RunWorkerAsync(prefijo + "buscador.php?cadena=" + txtbusqueda.Text);
+                        // A search made while an earlier one is still running is kept and started
+                        // when that one finishes; its rows are then discarded.
+                        string consulta = prefijo + "buscador.php?cadena=" + txtbusqueda.Text;
+                        if (CargarB.IsBusy)
+                        {
+                            pendiente = consulta;
+                        }
+                        else
+                        {
+                            CargarB.RunWorkerAsync(consulta);
+                        }
                     }
                     catch (Exception)
                     {
@@ -84,6 +93,13 @@ namespace SYNORIO.Notas
         /// </summary>
         private void Cargar_BFin(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (pendiente != null)
+            {
+                string siguiente = pendiente;
+                pendiente = null;
+                CargarB.RunWorkerAsync(siguiente);
+                return;
+            }
             try
             {
                 Reader tem = (Reader)e.Result;
