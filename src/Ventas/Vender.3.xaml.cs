@@ -23,8 +23,8 @@ namespace SYNORIO.Ventas
     {
         /// <summary>
         /// Runs on the UI thread when the background load of saved items completes; e.Result must
-        /// be a List&lt;Producto&gt;, otherwise the cast throws and the empty catch leaves the
-        /// spinner showing and cargaguardados false.
+        /// be a List&lt;Producto&gt;, otherwise the cast throws; the error is then shown, the
+        /// spinner hidden, and cargaguardados stays false.
         /// </summary>
         private void Cargar_GuardadoFin(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -41,7 +41,11 @@ namespace SYNORIO.Ventas
                 // Totals are recalculated once after the whole batch rather than per item.
                 calcular();
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                cargalista.Visibility = Visibility.Collapsed;
+                MessageBox.Show(ex.Message);
+            }
         }
 
         /// <summary>

@@ -129,6 +129,7 @@ namespace SYNORIO.Ventas
                 }
                 else
                 {
+                    cargalista.Visibility = Visibility.Collapsed;
                     bases.error("Root");
                 }
             }
