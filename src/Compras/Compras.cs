@@ -64,7 +64,7 @@ namespace SYNORIO.Compras
             // Results are limited to the selected store and to the category and brand settings in
             // Var.
             Entidades.Reader resultado = bases.leer("inventario/busqueda.php?categoria=" + Var.categoria.ToString() + "&cadena=" +
-                e.Argument.ToString() + "&marca=" + Var.marca.ToString() + "&idtienda=" + tiendasel.ToString());
+                Uri.EscapeDataString(e.Argument.ToString()) + "&marca=" + Var.marca.ToString() + "&idtienda=" + tiendasel.ToString());
 
             e.Result = resultado;
         }

@@ -80,7 +80,7 @@ namespace SYNORIO.Envios
                         // The search text goes into the query string unencoded, so characters like
                         // & or # change the request. RunWorkerAsync throws while a search is still
                         // running, and the catch below swallows that.
-                        CargarBusqueda.RunWorkerAsync(prefijo + "busqueda.php?categoria=" + Var.categoria.ToString() + "&cadena=" + txtbusqueda.Text + "&marca=" + Var.marca.ToString() + "&idtienda=" + Var.idtienda);
+                        CargarBusqueda.RunWorkerAsync(prefijo + "busqueda.php?categoria=" + Var.categoria.ToString() + "&cadena=" + Uri.EscapeDataString(txtbusqueda.Text) + "&marca=" + Var.marca.ToString() + "&idtienda=" + Var.idtienda);
                     }
                     else
                     {

@@ -62,7 +62,7 @@ namespace SYNORIO.Inventario
                 // "cadena". Every other kind (2 stock, 3 expiry, 4 category, 5 brand, 6 supplier)
                 // goes to busquedastock.php, which gets the argument as "parametro" and the kind
                 // as "tipo".
-                busqueda = bases.read(prefijo + "busqueda.php?categoria="+ Var.categoria.ToString() + "&cadena=" + e.Argument.ToString() + "&marca=" + Var.marca.ToString() + "&idtienda="+idtienda+use_proveedor);
+                busqueda = bases.read(prefijo + "busqueda.php?categoria="+ Var.categoria.ToString() + "&cadena=" + Uri.EscapeDataString(e.Argument.ToString()) + "&marca=" + Var.marca.ToString() + "&idtienda="+idtienda+use_proveedor);
             }
             else
             {

@@ -48,7 +48,7 @@ namespace SYNORIO.Notas
                         grd1.Rows.Clear();
                         // A search made while an earlier one is still running is kept and started
                         // when that one finishes; its rows are then discarded.
-                        string consulta = prefijo + "buscador.php?cadena=" + txtbusqueda.Text;
+                        string consulta = prefijo + "buscador.php?cadena=" + Uri.EscapeDataString(txtbusqueda.Text);
                         if (CargarB.IsBusy)
                         {
                             pendiente = consulta;

@@ -103,7 +103,7 @@ namespace SYNORIO.Ventas
                         cargabusqueda.Visibility = Visibility.Visible;
                         // RunWorkerAsync throws if the previous search is still running; the catch
                         // drops the keystroke, so Enter during a search does nothing.
-                        CargarBusqueda.RunWorkerAsync(prefijo + "buscar_cliente.php?cadena=" + txtbusqueda.Text);
+                        CargarBusqueda.RunWorkerAsync(prefijo + "buscar_cliente.php?cadena=" + Uri.EscapeDataString(txtbusqueda.Text));
                     }
                     else
                     {
@@ -124,7 +124,7 @@ namespace SYNORIO.Ventas
             cargabusqueda.Visibility = Visibility.Visible;
             // Starts with an empty search string on load, so the list opens with whatever the back
             // end returns for no filter.
-            CargarBusqueda.RunWorkerAsync(prefijo + "buscar_cliente.php?cadena=" + txtbusqueda.Text);
+            CargarBusqueda.RunWorkerAsync(prefijo + "buscar_cliente.php?cadena=" + Uri.EscapeDataString(txtbusqueda.Text));
         }
 
         private void grid1_MouseDoubleClick(object sender, MouseButtonEventArgs e)

@@ -70,7 +70,7 @@ namespace SYNORIO.Ventas
                         cargabusqueda.Visibility = Visibility.Visible;
                         // Same rule as the load search: a second Enter while the worker runs
                         // throws and is ignored.
-                        CargarBusqueda.RunWorkerAsync("vender/buscar_cotizacion.php?cadena=" + txtbusqueda.Text);
+                        CargarBusqueda.RunWorkerAsync("vender/buscar_cotizacion.php?cadena=" + Uri.EscapeDataString(txtbusqueda.Text));
                     }
                     else
                     {
@@ -88,7 +88,7 @@ namespace SYNORIO.Ventas
         {
             txtbusqueda.Focus();
             cargabusqueda.Visibility = Visibility.Visible;
-            CargarBusqueda.RunWorkerAsync("vender/buscar_cotizacion.php?cadena=" + txtbusqueda.Text);
+            CargarBusqueda.RunWorkerAsync("vender/buscar_cotizacion.php?cadena=" + Uri.EscapeDataString(txtbusqueda.Text));
         }
 
         private void Button_PreviewMouseDown(object sender, MouseButtonEventArgs e)
