@@ -282,9 +282,11 @@ namespace SYNORIO.Formatos
 
                         // The QR file path is resolved relative to the application's base
                         // directory and loaded on the last page only.
-                        System.Drawing.Image qrimage = System.Drawing.Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + qra);
-                        System.Drawing.RectangleF rect2 = new System.Drawing.RectangleF(50, 890, 130, 130);
-                        e.Graphics.DrawImage(qrimage, rect2);
+                        using (System.Drawing.Image qrimage = System.Drawing.Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + qra))
+                        {
+                            System.Drawing.RectangleF rect2 = new System.Drawing.RectangleF(50, 890, 130, 130);
+                            e.Graphics.DrawImage(qrimage, rect2);
+                        }
 
 
 

@@ -339,14 +339,16 @@ namespace SYNORIO.Formatos
 
 
                         // Cargar imagen
-                        System.Drawing.Image imeg = System.Drawing.Image.FromFile(
+                        using (System.Drawing.Image imeg = System.Drawing.Image.FromFile(
                 System.AppDomain.CurrentDomain.BaseDirectory + "\\qr.png"
-);
-                        // Rectángulo destino (x, y, ancho, alto)
-                        RectangleF destRect = new RectangleF(50, 890, 130, 130);
+))
+                        {
+                            // Rectángulo destino (x, y, ancho, alto)
+                            RectangleF destRect = new RectangleF(50, 890, 130, 130);
 
-                        // Dibujar imagen
-                        e.Graphics.DrawImage(imeg, destRect);
+                            // Dibujar imagen
+                            e.Graphics.DrawImage(imeg, destRect);
+                        }
 
                         // Dibujar caja inferior
                         caja_abajo(e, 200, 900, 600, 80, LIGHT_BLUE);

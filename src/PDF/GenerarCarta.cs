@@ -102,7 +102,10 @@ namespace SYNORIO.PDF
                         string qr = AppDomain.CurrentDomain.BaseDirectory + "\\qr.png";
                         if (Var.sinqr == 0 && File.Exists(qr))
                         {
-                            e.Graphics.DrawImage(Image.FromFile(qr), new RectangleF(50, 890, 130, 130));
+                            using (Image imagenqr = Image.FromFile(qr))
+                            {
+                                e.Graphics.DrawImage(imagenqr, new RectangleF(50, 890, 130, 130));
+                            }
                         }
                         espaciado = 905;
                         texto(e, 12, Var.mensaje1, 210, 590, true);

@@ -297,12 +297,14 @@ namespace SYNORIO.PDF
 
                 espaciado += 10;
                 texto(10, e, ".", 0, true);
-                Image qr1 = Image.FromFile(rutaa);
-                // The QR is drawn last at the current espaciado, centered as (300-150)/2 on a page
-                // width of about 300. It is not added to espaciado.
-                RectangleF impqr = new RectangleF(75, espaciado, 150, 150);
+                using (Image qr1 = Image.FromFile(rutaa))
+                {
+                    // The QR is drawn last at the current espaciado, centered as (300-150)/2 on a page
+                    // width of about 300. It is not added to espaciado.
+                    RectangleF impqr = new RectangleF(75, espaciado, 150, 150);
 
-                e.Graphics.DrawImage(qr1, impqr);
+                    e.Graphics.DrawImage(qr1, impqr);
+                }
 
             };
 
