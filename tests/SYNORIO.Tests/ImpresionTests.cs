@@ -69,6 +69,17 @@ namespace SYNORIO.Tests
             throw new TimeoutException("no PDF holding " + marca + " in " + carpeta);
         }
 
+        // Runs the print on a thread of its own, so a job that never ends fails the test instead of
+        // holding up the run.
+        static void ConLimite(Action imprimir)
+        {
+            Exception error = null;
+            Thread hilo = new Thread(() => { try { imprimir(); } catch (Exception ex) { error = ex; } }) { IsBackground = true };
+            hilo.Start();
+            Assert.True(hilo.Join(TimeSpan.FromSeconds(120)), "the print job does not end");
+            if (error != null) throw error;
+        }
+
         static string PdfTexto(string archivo)
         {
             ProcessStartInfo info = new ProcessStartInfo("pdftotext", "-layout \"" + archivo + "\" -") { RedirectStandardOutput = true, UseShellExecute = false, StandardOutputEncoding = Encoding.UTF8 };
@@ -99,7 +110,13 @@ namespace SYNORIO.Tests
                 new Item { tipo = "B", cantidad = 2, descripcion = "Cemento gris 42.5 kg", unitario = 85.50, descuento = 0, total = 171.00, impuesto = 18.32 },
                 new Item { tipo = "B", cantidad = 10, descripcion = "Varilla de hierro 3/8", unitario = 32.25, descuento = 5, total = 317.50, impuesto = 34.02 },
                 new Item { tipo = "S", cantidad = 1, descripcion = "Flete a domicilio", unitario = 150, descuento = 0, total = 150, impuesto = 16.07 });
-            Formato formato = new Formato { fuente = 10, numero = 1, descuento = 1, impuesto = 1 };
+            // the format's own logo, while the store's (Var.logo) is unset
+            string logo = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logoformato.png");
+            using (Bitmap b = new Bitmap(40, 20))
+            {
+                b.Save(logo, ImageFormat.Png);
+            }
+            Formato formato = new Formato { fuente = 10, numero = 1, descuento = 1, impuesto = 1, logo = logo };
 
             string texto = Imprimir(() => new Carta_Nuevo().generar(cola, doc, formato), "Cliente Carta Nuevo");
 
@@ -126,6 +143,28 @@ namespace SYNORIO.Tests
             Assert.Matches(@"Tienda: Sucursal Norte\s+Telefono: 2222-3333", texto);
             Assert.Matches(@"3\s+Pintura blanca galon\s+1.50\s+Q 120.00", texto);
             Assert.Matches(@"1\s+Brocha 4 pulgadas\s+0.25\s+Q 25.00", texto);
+        }
+
+        [Fact]
+        public void Max_FilaMasAltaQueLaPaginaYSubtotalesPorPagina()
+        {
+            // a first row too tall for any page, then enough rows of Q 1.00 for three pages
+            List<Item> items = new List<Item> { new Item { cantidad = 1, descripcion = string.Join(" ", Enumerable.Repeat("Descripcion larga del producto", 100)), unitario = 1, total = 1 } };
+            for (int i = 1; i <= 80; i++)
+            {
+                items.Add(new Item { cantidad = 1, descripcion = "Articulo " + i, unitario = 1, total = 1 });
+            }
+            Documento doc = Documento(3, "Cliente Max Paginas", items.ToArray());
+            Max max = new Max();
+
+            string texto = Imprimir(() => ConLimite(() => max.generar(cola, doc, "\\qr45.png")), "Cliente Max Paginas");
+
+            Assert.True(texto.Split('\f').Count(p => p.Contains("Cliente Max Paginas")) >= 3);
+            // the subtotal is reset after each page's Subtotales row, so at the end it holds the last page alone
+            double total = (double)typeof(Max).GetField("total", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(max);
+            double subtotal = (double)typeof(Max).GetField("subtotal", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(max);
+            Assert.Equal(81, total);
+            Assert.InRange(subtotal, 1, 60);
         }
 
         [Fact]
@@ -176,6 +215,22 @@ namespace SYNORIO.Tests
             Assert.Contains("Pagina 1", paginas[0]);
             Assert.All(paginas, p => Assert.Contains("Reporte Ventas Varias Paginas", p));
             Assert.All(paginas, p => Assert.Contains("Del 01/01/2026 al 31/01/2026", p));
+        }
+
+        [Fact]
+        public void Reportes_FilaMasAltaQueLaPaginaNoDetieneLaImpresion()
+        {
+            Reportes reporte = new Reportes { impresora = cola };
+            reporte.detalles = new List<string> { "Reporte Fila Alta" };
+            reporte.columnas = new List<Columna> { new Columna { Nombre = "Documento", Ancho = 1 }, new Columna { Nombre = "Observaciones", Ancho = 1 } };
+            reporte.elementos.Columns.Add("a");
+            reporte.elementos.Columns.Add("b");
+            reporte.elementos.Rows.Add("Fila1", string.Join(" ", Enumerable.Repeat("observacion larga", 400)));
+            reporte.elementos.Rows.Add("Fila2", "corta");
+
+            string texto = Imprimir(() => ConLimite(() => reporte.Generar(false)), "Reporte Fila Alta");
+
+            Assert.True(texto.Split('\f').Count(p => p.Contains("Reporte Fila Alta")) >= 2);
         }
 
         [Fact]
