@@ -387,13 +387,14 @@ namespace SYNORIO.Informes
             {
                 // The selected grid item is used to read the id, date and time from grd1. A blank
                 // id opens nothing.
-                String idfa = ((DataRowView)grid1.SelectedItem).Row.ItemArray[0].ToString();
+                DataRowView fila = (DataRowView)grid1.SelectedItem;
+                String idfa = fila.Row.ItemArray[0].ToString();
                 Console.WriteLine("genera " + idfa);
                 if (!idfa.Equals(""))
                 {
                     DetalleFactura df = new DetalleFactura();
                     df.idfactura = idfa;
-                    df.fecha = ((DataRowView)grid1.SelectedItem).Row.ItemArray[1].ToString() + " " + ((DataRowView)grid1.SelectedItem).Row.ItemArray[2].ToString();
+                    df.fecha = fila.Row.ItemArray[1].ToString() + " " + fila.Row.ItemArray[2].ToString();
                     await MaterialDesignThemes.Wpf.DialogHost.Show(df, "RootDialog");
                     // The report is regenerated only when the detail dialog reports changes. This
                     // uses the current filters, not the ones from the original run.
