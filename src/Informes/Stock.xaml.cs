@@ -16,7 +16,7 @@ namespace SYNORIO.Informes
         Utilidades.Conexion bases = new Utilidades.Conexion();
         System.ComponentModel.BackgroundWorker CargarInforme = new System.ComponentModel.BackgroundWorker();
         System.Data.DataTable grd1 = new DataTable();
-        string pendiente = null;
+        Utilidades.CargaPendiente pendiente = new Utilidades.CargaPendiente();
         public Stock()
         {
             InitializeComponent();
@@ -40,11 +40,8 @@ namespace SYNORIO.Informes
         }
         private void Cargar_InformeFin(Object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            if (pendiente != null)
+            if (pendiente.Relanzar(CargarInforme))
             {
-                string siguiente = pendiente;
-                pendiente = null;
-                CargarInforme.RunWorkerAsync(siguiente);
                 return;
             }
             try
@@ -153,15 +150,7 @@ namespace SYNORIO.Informes
                     carga.Visibility = Visibility.Visible;
                     // A request made while the worker is still busy is kept and started when the
                     // current load finishes; that load's rows are then discarded.
-                    string consulta = "informes/stockbajo.php?idtienda=" + tienda+"&categoria="+Var.categoria+"&marca="+Var.marca;
-                    if (CargarInforme.IsBusy)
-                    {
-                        pendiente = consulta;
-                    }
-                    else
-                    {
-                        CargarInforme.RunWorkerAsync(consulta);
-                    }
+                    pendiente.Iniciar(CargarInforme, "informes/stockbajo.php?idtienda=" + tienda+"&categoria="+Var.categoria+"&marca="+Var.marca);
             }
             else
             {

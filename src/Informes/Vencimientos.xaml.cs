@@ -15,7 +15,7 @@ namespace SYNORIO.Informes
         Utilidades.Conexion bases = new Utilidades.Conexion();
         BackgroundWorker CargarInforme = new BackgroundWorker();
         System.Data.DataTable grd1 = new System.Data.DataTable();
-        string pendiente = null;
+        Utilidades.CargaPendiente pendiente = new Utilidades.CargaPendiente();
         public Vencimientos()
         {
             InitializeComponent();
@@ -41,11 +41,8 @@ namespace SYNORIO.Informes
         }
         private void Cargar_InformeFin(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (pendiente != null)
+            if (pendiente.Relanzar(CargarInforme))
             {
-                string siguiente = pendiente;
-                pendiente = null;
-                CargarInforme.RunWorkerAsync(siguiente);
                 return;
             }
             try
@@ -151,15 +148,7 @@ namespace SYNORIO.Informes
                         // and brand filters, and the computed end date. A request made while the
                         // worker is still busy is kept and started when the current load
                         // finishes; that load's rows are then discarded.
-                        string consulta = "informes/vencimientos.php?idtienda=" + idtienda + "&categoria=" + Var.categoria + "&marca=" + Var.marca + "&fecha=" + fecha;
-                        if (CargarInforme.IsBusy)
-                        {
-                            pendiente = consulta;
-                        }
-                        else
-                        {
-                            CargarInforme.RunWorkerAsync(consulta);
-                        }
+                        pendiente.Iniciar(CargarInforme, "informes/vencimientos.php?idtienda=" + idtienda + "&categoria=" + Var.categoria + "&marca=" + Var.marca + "&fecha=" + fecha);
                     }
                     else
                     {

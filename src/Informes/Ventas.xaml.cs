@@ -25,7 +25,7 @@ namespace SYNORIO.Informes
         BackgroundWorker CargarInforme = new BackgroundWorker();
         DataTable grd1 = new DataTable();
         String f1 = "", f2 = "";
-        List<List<string>> pendiente = null;
+        CargaPendiente pendiente = new CargaPendiente();
 
         public Ventas()
         {
@@ -60,11 +60,8 @@ namespace SYNORIO.Informes
         //CUANDO SE TERMINA EL INFORME
         private void Cargar_InformeFin(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (pendiente != null)
+            if (pendiente.Relanzar(CargarInforme))
             {
-                List<List<string>> siguiente = pendiente;
-                pendiente = null;
-                CargarInforme.RunWorkerAsync(siguiente);
                 return;
             }
             // RunWorkerCompleted runs on the UI thread, which is why grd1 and the labels can be
@@ -325,14 +322,7 @@ namespace SYNORIO.Informes
                     carga.Visibility = Visibility.Visible;
                     // A request made while the worker is still busy is kept and started when the
                     // current load finishes; that load's rows are then discarded.
-                    if (CargarInforme.IsBusy)
-                    {
-                        pendiente = param;
-                    }
-                    else
-                    {
-                        CargarInforme.RunWorkerAsync(param);
-                    }
+                    pendiente.Iniciar(CargarInforme, param);
                 }
             }
             catch (Exception ex)

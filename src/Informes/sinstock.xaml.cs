@@ -32,7 +32,7 @@ namespace SYNORIO.Informes
         /// </summary>
         string f1 = "";
         string f2 = "";
-        List<List<string>> pendiente = null;
+        CargaPendiente pendiente = new CargaPendiente();
 
         public SinStock()
         {
@@ -68,11 +68,8 @@ namespace SYNORIO.Informes
         /// </summary>
         private void Cargar_InformeFin(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (pendiente != null)
+            if (pendiente.Relanzar(CargarInforme))
             {
-                List<List<string>> siguiente = pendiente;
-                pendiente = null;
-                CargarInforme.RunWorkerAsync(siguiente);
                 return;
             }
             try
@@ -356,14 +353,7 @@ namespace SYNORIO.Informes
 
                     carga.Visibility = Visibility.Visible;
 
-                    if (CargarInforme.IsBusy)
-                    {
-                        pendiente = lista;
-                    }
-                    else
-                    {
-                        CargarInforme.RunWorkerAsync(lista);
-                    }
+                    pendiente.Iniciar(CargarInforme, lista);
 
                 }
             }

@@ -19,7 +19,7 @@ namespace SYNORIO.Notas
         string prefijo = "notas/";
         List<N_Facturas> de;
         public N_Facturas facturasel = new N_Facturas();
-        string pendiente = null;
+        CargaPendiente pendiente = new CargaPendiente();
 
         private DataTable grd1 = new DataTable();
         public Buscador_notas()
@@ -48,15 +48,7 @@ namespace SYNORIO.Notas
                         grd1.Rows.Clear();
                         // A search made while an earlier one is still running is kept and started
                         // when that one finishes; its rows are then discarded.
-                        string consulta = prefijo + "buscador.php?cadena=" + Uri.EscapeDataString(txtbusqueda.Text);
-                        if (CargarB.IsBusy)
-                        {
-                            pendiente = consulta;
-                        }
-                        else
-                        {
-                            CargarB.RunWorkerAsync(consulta);
-                        }
+                        pendiente.Iniciar(CargarB, prefijo + "buscador.php?cadena=" + Uri.EscapeDataString(txtbusqueda.Text));
                     }
                     catch (Exception)
                     {
@@ -93,11 +85,8 @@ namespace SYNORIO.Notas
         /// </summary>
         private void Cargar_BFin(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (pendiente != null)
+            if (pendiente.Relanzar(CargarB))
             {
-                string siguiente = pendiente;
-                pendiente = null;
-                CargarB.RunWorkerAsync(siguiente);
                 return;
             }
             try
