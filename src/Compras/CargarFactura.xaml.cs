@@ -107,11 +107,12 @@ namespace SYNORIO.Compras
                 if (!(grid1.SelectedIndex < 0))
                 {
                     respuesta = new List<string>();
-                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[0].ToString());
-                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[1].ToString());
-                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[2].ToString());
-                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[3].ToString());
-                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[4].ToString());
+                    DataRow fila = grd1.DefaultView[grid1.SelectedIndex].Row;
+                    respuesta.Add(fila.ItemArray[0].ToString());
+                    respuesta.Add(fila.ItemArray[1].ToString());
+                    respuesta.Add(fila.ItemArray[2].ToString());
+                    respuesta.Add(fila.ItemArray[3].ToString());
+                    respuesta.Add(fila.ItemArray[4].ToString());
                     // Closes the dialog host identified as "RootDialog", using the close button as
                     // the command target.
                     DialogHost.CloseDialogCommand.Execute("RootDialog", btcerrar);
@@ -126,11 +127,12 @@ namespace SYNORIO.Compras
                 if (!(grid1.SelectedIndex < 0))
                 {
                     respuesta = new List<string>();
-                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[0].ToString());
-                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[1].ToString());
-                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[2].ToString());
-                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[3].ToString());
-                    respuesta.Add(grd1.DefaultView[grid1.SelectedIndex].Row.ItemArray[4].ToString());
+                    DataRow fila = grd1.DefaultView[grid1.SelectedIndex].Row;
+                    respuesta.Add(fila.ItemArray[0].ToString());
+                    respuesta.Add(fila.ItemArray[1].ToString());
+                    respuesta.Add(fila.ItemArray[2].ToString());
+                    respuesta.Add(fila.ItemArray[3].ToString());
+                    respuesta.Add(fila.ItemArray[4].ToString());
                     DialogHost.CloseDialogCommand.Execute("RootDialog", btcerrar);
                 }
                 else

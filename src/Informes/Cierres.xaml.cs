@@ -370,13 +370,14 @@ namespace SYNORIO.Informes
             try
             {
                 // Column 0 is the invoice id; an empty id opens nothing.
-                string idfa = grd2.DefaultView[grid2.SelectedIndex].Row.ItemArray[0].ToString();
+                DataRow fila = grd2.DefaultView[grid2.SelectedIndex].Row;
+                string idfa = fila.ItemArray[0].ToString();
                 if (!idfa.Equals(""))
                 {
                     DetalleFactura detalle = new DetalleFactura();
                     detalle.idfactura = idfa;
                     // The dialog gets date and time joined from the Fecha and Hora columns.
-                    detalle.fecha = grd2.DefaultView[grid2.SelectedIndex].Row.ItemArray[1].ToString() + " " + grd2.DefaultView[grid2.SelectedIndex].Row.ItemArray[2].ToString();
+                    detalle.fecha = fila.ItemArray[1].ToString() + " " + fila.ItemArray[2].ToString();
                     await DialogHost.Show(detalle, "RootDialog");
                 }
             }
