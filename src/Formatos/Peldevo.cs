@@ -198,6 +198,7 @@ namespace SYNORIO.Formatos
                 }
                 // The loop starts at indice, so a following page picks up at the first item that
                 // has not been printed yet.
+                int primero = this.indice;
                 for (int item = this.indice; item < docu.items.Count; item++)
                 {
                     Item doc = docu.items[item];
@@ -262,10 +263,11 @@ namespace SYNORIO.Formatos
                     }
                     else
                     {
-                        // Past the normal limit, a row is still printed if it ends above 970. A
+                        // Past the normal limit, a row is still printed if it ends above 970, or
+                        // if it is the first row of the page, which no page can hold. Any other
                         // row that does not fit leaves indice unchanged, so it is printed on the
                         // next page.
-                        if (tes < 970)
+                        if (tes < 970 || item == primero)
                         {
 
                             cori = 0;
@@ -317,7 +319,9 @@ namespace SYNORIO.Formatos
 
 
                 // VERIFICAR CANTIDAD DE ARTICULOS FACTURADOS
-                bool nx = indice >= docu.items.Count;
+                // Rows that end inside the totals band (40 above the box bottom) send the totals
+                // to a page of their own.
+                bool nx = indice >= docu.items.Count && espaciado <= ultimaposy + linea1 - 40;
                 if (nx)
                 {
                     // A box of height 870 - y ends at 870. Its bottom band, 40 tall, runs from 830

@@ -327,5 +327,34 @@ namespace SYNORIO.Tests
                 File.Delete(fondo);
             }
         }
+
+        [Fact]
+        public void Peldevo_FilaMasAltaQueLaPaginaTerminaYLlevaLosTotalesAOtraPagina()
+        {
+            string fondo = Path.Combine(Environment.CurrentDirectory, "Peldevo.dll");
+            using (Bitmap b = new Bitmap(85, 110))
+            {
+                b.Save(fondo, ImageFormat.Png);
+            }
+            // a description taller than the whole table area, which no page can hold
+            string descripcion = string.Join(" ", Enumerable.Repeat("descripcion", 250));
+            Documento doc = Documento(1, "Cliente Alto", new Item { tipo = "B", cantidad = 1, descripcion = descripcion, unitario = 25, total = 25, impuesto = 0 });
+            Peldevo peldevo = new Peldevo();
+            try
+            {
+                string texto = null;
+                ConLimite(() => texto = Imprimir(() => peldevo.generar(cola, doc), "Cliente Alto"));
+
+                // the row is printed once, on the first page; it reaches into the totals band, so
+                // the totals get the second page
+                Assert.Equal(2, texto.Split('\f').Count(p => p.Contains("Cliente Alto")));
+                double total = (double)typeof(Peldevo).GetField("total", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(peldevo);
+                Assert.Equal(25, total);
+            }
+            finally
+            {
+                File.Delete(fondo);
+            }
+        }
     }
 }
