@@ -166,12 +166,10 @@ namespace SYNORIO.Ventas
 
                     
 
-                    // The stored row is deleted for every item in the cart, whether or not it is
-                    // marked as removed.
-                    await bd.EliminarFilaAsync(bx.producto.idinventario);
-
                     if (bx.eliminado)
                     {
+                        // Only the removed item's stored row is deleted.
+                        await bd.EliminarFilaAsync(bx.producto.idinventario);
                         // RemoveAt shifts the later rows down while i still advances, so the row
                         // after a removed one is not examined in this pass.
                         lista.Children.RemoveAt(i);
