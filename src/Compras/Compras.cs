@@ -128,7 +128,7 @@ namespace SYNORIO.Compras
             if (mensaje.respuesta == 1)
             {
                 Presentaciones p = (Presentaciones)sender;
-                lista.Children.RemoveAt(p.indice);
+                lista.Children.Remove(p);
             }
         }
         private void Cargar_PressFin(object sender, RunWorkerCompletedEventArgs e)
@@ -407,6 +407,11 @@ namespace SYNORIO.Compras
 
         private void btagregarfac_Click(object sender, RoutedEventArgs e)
         {
+            // A click while the previous line is still being saved is ignored.
+            if (AgregarCompra.IsBusy)
+            {
+                return;
+            }
             if (tiendasel == 0)
             {
                 bases.mensaje(2, "Selecciona una tienda antes");
@@ -738,7 +743,8 @@ namespace SYNORIO.Compras
             // owns its code.
             if (nuevo == true)
             {
-                if (!txtcodigobarra.Text.Equals(""))
+                // Enter and the focus leaving the field both check; one check at a time runs.
+                if (!txtcodigobarra.Text.Equals("") && !Verificar.IsBusy)
                 {
                     carga.Visibility = Visibility.Visible;
                     Verificar.RunWorkerAsync(txtcodigobarra.Text);
