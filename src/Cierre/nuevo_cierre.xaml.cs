@@ -292,8 +292,15 @@ namespace SYNORIO.Cierre
                         dynamic objeto = JsonConvert.DeserializeObject(o.Datos[j].ToString());
                         string resultado = (string)(objeto["resultado"]).ToString();
                         //----------------
-                        limpiar();
-                        bases.mensaje(1, "Cierre Exitoso");
+                        if (resultado.Equals("bien"))
+                        {
+                            limpiar();
+                            bases.mensaje(1, "Cierre Exitoso");
+                        }
+                        else
+                        {
+                            bases.mensaje(4, "No se pudo realizar el cierre");
+                        }
                     }
                     carga.Visibility = Visibility.Hidden;
                 }

@@ -134,12 +134,19 @@ namespace SYNORIO.Envios
             e.Result = e.Argument;
         }
         /// <summary>
-        /// Runs after all slips are generated: it resets the origin store, destinations, products
-        /// and printed-store list so the next order starts empty.
+        /// Runs after all slips are generated, or after the slips failed: it resets the origin
+        /// store, destinations, products and printed-store list so the next order starts empty.
         /// </summary>
         private void Cargar_PDFFin(object sender, RunWorkerCompletedEventArgs e)
         {
-            bases.mensaje(1,"Orden Finalizada");
+            if (e.Error != null)
+            {
+                bases.mensaje(2, "Orden Finalizada, sin imprimir los envios: " + e.Error.Message);
+            }
+            else
+            {
+                bases.mensaje(1,"Orden Finalizada");
+            }
             cmbsaliente.SelectedIndex = -1;
             listtienda.Items.Clear();
             productos.Clear();
