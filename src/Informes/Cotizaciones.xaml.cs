@@ -72,10 +72,11 @@ namespace SYNORIO.Informes {
                         }
                         double ganancia = 0;
                         try {
-                            // Only sold quotes (status "2") add to the profit total; a value that
-                            // does not parse counts as 0 instead of stopping the report.
+                            // Only sold quotes (status "2") add to the sales and profit totals; a
+                            // value that does not parse counts as 0 instead of stopping the report.
                             if (autoduty["estado"].ToString().Trim().Equals("2")) {
                                 ganancia = double.Parse(autoduty["ganancia"].ToString());
+                                precios += double.Parse(autoduty["monto"].ToString());
                             }
                         } catch (Exception) {
                         }
@@ -84,8 +85,6 @@ namespace SYNORIO.Informes {
                         // Direccion, Fecha, Estado), which differs from the order they are read.
                         grd1.Rows.Add(id, cliente, nit, direccion, fecha, estado);
                     }
-                    // precios is never increased in the loop, so the sales total always shows the
-                    // zero amount.
                     lbtotalf.Content = bases.dinero(precios);
                     lbtotalg.Content = bases.dinero(ganan);
                 }

@@ -81,7 +81,8 @@ namespace SYNORIO.Informes
                         {
 
                         }
-                        // The sales total adds every row, including those shown as Anulado.
+                        // Rows shown as Anulado (estado "0") are left out of both totals.
+                        if (!json["estado"].ToString().Trim().Equals("0"))
                         totalf = totalf + vsubtotal;
 
                         double dsubtotal = 0;
@@ -121,6 +122,7 @@ namespace SYNORIO.Informes
 
                         }
 
+                        if (!json["estado"].ToString().Trim().Equals("0"))
                         totalg = totalg + ganancia;
 
                         // Values go in the order of the columns added in the constructor; profit
