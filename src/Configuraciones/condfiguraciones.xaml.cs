@@ -40,6 +40,12 @@ namespace SYNORIO.Configuraciones
             grd1.Columns.Add("Categoria");
             grd1.Columns.Add("Estado");
             grid1.ItemsSource = grd1.DefaultView;
+            grd2.Columns.Add("Id");
+            grd2.Columns.Add("Marca");
+            grd2.Columns.Add("Estado");
+            grd3.Columns.Add("Id");
+            grd3.Columns.Add("Proveedor");
+            grd3.Columns.Add("Estado");
 
             // Workers
             Guardar.DoWork += Cargar_GuardarProceso;
@@ -351,6 +357,12 @@ namespace SYNORIO.Configuraciones
                 datosa.Add("Listado de Categorias");
                 datosa.Add("Exportado el " + bases.Fecha(false));
 
+                // The grids show Var.categorias, so the table to export is filled from it.
+                grd1.Rows.Clear();
+                foreach (Categoria item in Var.categorias)
+                {
+                    grd1.Rows.Add(item.idcategoria, item.categoria, item.Estado);
+                }
                 var exportar = new Exportacion(cols, grd1, datosa);
                 await DialogHost.Show(exportar, "RootDialog");
             }
@@ -372,6 +384,12 @@ namespace SYNORIO.Configuraciones
                 datosa.Add("Listado de Marcas");
                 datosa.Add("Exportado el " + bases.Fecha(false));
 
+                // The grids show Var.marcas, so the table to export is filled from it.
+                grd2.Rows.Clear();
+                foreach (Marca item in Var.marcas)
+                {
+                    grd2.Rows.Add(item.idMarca, item.marca, item.Estado);
+                }
                 var exportar = new Exportacion(cols, grd2, datosa);
                 await DialogHost.Show(exportar, "RootDialog");
             }
@@ -393,6 +411,12 @@ namespace SYNORIO.Configuraciones
                 datosa.Add("Listado de Proveedores");
                 datosa.Add("Exportado el " + bases.Fecha(false));
 
+                // The grids show Var.proveedores, so the table to export is filled from it.
+                grd3.Rows.Clear();
+                foreach (Proveedor item in Var.proveedores)
+                {
+                    grd3.Rows.Add(item.idproveedor, item.proveedor, item.Estado);
+                }
                 var exportar = new Exportacion(cols, grd3, datosa);
                 await DialogHost.Show(exportar, "RootDialog");
             }
