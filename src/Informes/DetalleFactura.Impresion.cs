@@ -297,7 +297,12 @@ namespace SYNORIO.Informes
                     };
                     // Tax is taken from the line total, which already includes it.
                     ite.impuesto = bases.ObtenerIvaIncluidoSeguro(ite.total);
-                    listadoI.Add(ite);
+                    // With doble, the same lines as datosproductos above: those with a
+                    // second-copy quantity.
+                    if (!doble || el.cantidadt2 > 0)
+                    {
+                        listadoI.Add(ite);
+                    }
 
 
                 }
