@@ -97,11 +97,16 @@ namespace SYNORIO.Informes
                 {
                     Mensaje ventana = new Mensaje(3, "Deseas Certificar los items restantes");
                     // Execution resumes after the dialog closes, and certificar runs only when the
-                    // user answers 1.
+                    // user answers 1; any other answer ends with the void alone.
                     await DialogHost.Show(ventana, "DetaDialog");
                     if (ventana.respuesta == 1)
                     {
                         certificar(false);
+                    }
+                    else
+                    {
+                        cargalista.Visibility = Visibility.Collapsed;
+                        bases.mensajelibre(1, "Anulacion Exitosa", "Deta");
                     }
                 }
                 else
@@ -250,8 +255,8 @@ namespace SYNORIO.Informes
         {
             try
             {
-                // A null result from the worker makes l.Datos throw, which the catch swallows,
-                // leaving the loading indicator visible.
+                // A null result from the worker makes l.Datos throw; the catch hides the loading
+                // indicator and reports the error.
                 Lectura l = (Lectura)e.Result;
                 if (l.Datos != null)
                 {
@@ -403,7 +408,8 @@ namespace SYNORIO.Informes
             }
             catch (Exception ex)
             {
-
+                cargalista.Visibility = Visibility.Collapsed;
+                bases.error("Deta");
             }
         }
         /// <summary>

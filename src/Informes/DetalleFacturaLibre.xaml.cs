@@ -782,13 +782,24 @@ namespace SYNORIO.Informes
                     {
                         // Local records are cancelled only after the certification service answers
                         // "resultado" true, compared without regard to case. Any other answer, or
-                        // an empty response, leaves the invoice active and hides nothing.
+                        // an empty response, leaves the invoice active and is reported.
                         anularregistros();
                     }
+                    else
+                    {
+                        cargalista.Visibility = Visibility.Collapsed;
+                        bases.mensajelibre(2, descripcion, "Detalibre");
+                    }
+                }
+                else
+                {
+                    cargalista.Visibility = Visibility.Collapsed;
+                    bases.error("Detalibre");
                 }
             }catch(Exception ex)
             {
-
+                cargalista.Visibility = Visibility.Collapsed;
+                bases.error("Detalibre");
             }
         }
         void anularregistros()
