@@ -159,7 +159,9 @@ namespace SYNORIO.Formatos {
                             // For example, a 400x400 image becomes 288x288. Smaller images are
                             // left at their own size.
                             int newHeight = (int)((float)bmp.Height / bmp.Width * anchoOriginal);
-                            bmp = new Bitmap(bmp, new Size(anchoOriginal, newHeight));
+                            Bitmap original = bmp;
+                            bmp = new Bitmap(original, new Size(anchoOriginal, newHeight));
+                            original.Dispose();
                         }
                         archivo1 = 576;
                         // The QR is placed on a white 576-dot-wide canvas as tall as the image and
@@ -172,6 +174,9 @@ namespace SYNORIO.Formatos {
                         }
 
                         commands.AddRange(EscPosPrinter.BitmapToRaster(archivoSalida));
+                        // Released here, so the QR file is free for the next document.
+                        bmp.Dispose();
+                        archivoSalida.Dispose();
                     }
                 }
             }

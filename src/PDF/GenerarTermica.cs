@@ -545,7 +545,9 @@ namespace SYNORIO.PDF
                             // The height is scaled by the same ratio as the width so the QR keeps
                             // its shape. For example, 400x400 becomes 288x288.
                             int nuevoAltoqr = (int)((float)imagenqr.Height / imagenqr.Width * nuevoAnchoqr);
-                            imagenqr = new Bitmap(imagenqr, new Size(nuevoAnchoqr, nuevoAltoqr));
+                            Bitmap original = imagenqr;
+                            imagenqr = new Bitmap(original, new Size(nuevoAnchoqr, nuevoAltoqr));
+                            original.Dispose();
                         }
 
                         // para centrar el qr se crea una imagen de 576 de ancho para encajar
@@ -561,6 +563,9 @@ namespace SYNORIO.PDF
                             g.DrawImage(imagenqr, x, 0, imagenqr.Width, imagenqr.Height);
                         }
                         comandos.AddRange(EscPosPrinter.BitmapToRaster(imagenFinalqr));
+                        // Released here, so the QR file is free for the next document.
+                        imagenqr.Dispose();
+                        imagenFinalqr.Dispose();
                     }
                 }
             }
