@@ -122,7 +122,7 @@ namespace SYNORIO.Informes
 
                         }
 
-                        if (!json["estado"].ToString().Trim().Equals("0"))
+                        if (!estado.Equals("Anulado"))
                         totalg = totalg + ganancia;
 
                         // Values go in the order of the columns added in the constructor; profit
