@@ -482,7 +482,7 @@ namespace SYNORIO.Informes
                             guid = lbcerti.Content.ToString(),
                             serie = lbserie.Content.ToString(),
                             numero = lbnumero.Content.ToString(),
-                            certificacion = bases.fecha(true),
+                            certificacion = fechacertificacion,
                             emision = bases.fecha(true)
                         };
                         formatoc.tipo = 1;
