@@ -803,8 +803,8 @@ namespace SYNORIO.Informes
             try
             {
                 Lectura lee = (Lectura)e.Result;
-                // When Datos is null, the loading indicator stays visible and the user sees no
-                // message.
+                // When Datos is null, or the answer can't be read, the loading indicator is hidden
+                // and the error reported.
                 if (lee.Datos != null)
                 {
                     dynamic stuff = JsonConvert.DeserializeObject(lee.Datos[0].ToString());
@@ -823,10 +823,16 @@ namespace SYNORIO.Informes
                         cargalista.Visibility = Visibility.Hidden;
                     }
                 }
+                else
+                {
+                    cargalista.Visibility = Visibility.Hidden;
+                    bases.error("Deta");
+                }
             }
             catch (Exception)
             {
-
+                cargalista.Visibility = Visibility.Hidden;
+                bases.error("Deta");
             }
         }
 
