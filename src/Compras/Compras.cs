@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -380,6 +381,9 @@ namespace SYNORIO.Compras
                     // Set after the number and date, whose change handlers clear it.
                     btcargarfac.Tag=cargarFactura.respuesta[0];
                     lbmonto.Content=cargarFactura.respuesta[4];
+                    // The running total goes on from the loaded amount, read back from
+                    // bases.dinero's text (Var.moneda, ". ", then the number).
+                    totalcompra = double.Parse(cargarFactura.respuesta[4].Substring(Var.moneda.Length + 2), NumberStyles.Currency);
                     gridpro.Visibility = Visibility.Hidden;
 
                     // limpiar also resets nuevo and empties the presentations, so no product from
@@ -1067,7 +1071,8 @@ namespace SYNORIO.Compras
         private void cambio()
         {
             btcargarfac.Tag = null;
-            lbcantidad.Content = "Q. 00.00";
+            totalcompra = 0;
+            lbmonto.Content = "Q. 00.00";
         }
     }
 }
